@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using BepInEx.Bootstrap;
+using HarmonyLib;
+using UnityEngine;
+using Warrior_Glory;
+
+namespace Distant_Origins.Shared;
+
+/// <summary>
+/// Replaces companion add-on materials with common items when the owning add-on is absent or custom
+/// resources are off.
+/// </summary>
+internal static class RecipeResourceFallback
+{
+	private const string HunterLegacyGuid = "Solrirex.Hunter_Legacy";
+
+	private const string WarriorGloryGuid = "Solrirex.Warrior_Glory";
+
+	private const string ArtisanMasteryGuid = "Solrirex.Artisan_Mastery";
+
+	private const string MagicSupremacyGuid = "Solrirex.Magic_Supremacy";
+
+	private readonly struct Fallback
+	{
+		internal readonly string ItemName;
+
+		internal readonly float Ratio;
+
+		internal readonly string OwnerGuid;
+
+		internal Fallback(string itemName, float ratio, string ownerGuid)
+		{
+			ItemName = itemName;
+			Ratio = ratio;
+			OwnerGuid = ownerGuid;
+		}
+	}
+
+	/// <summary>
+	/// Key is the custom item name. The required amount is divided by Ratio and rounded up to give
+	/// the fallback count. OwnerGuid names the add-on that supplies the custom item.
+	/// </summary>
+	private static readonly Dictionary<string, Fallback> Fallbacks = new Dictionary<string, Fallback>
+	{
+		{
+			"CoarseThread_DO",
+			new Fallback("LeatherScraps", 2f, "Solrirex.Hunter_Legacy")
+		},
+		{
+			"FittingsBronze_DO",
+			new Fallback("Bronze", 5f, "Solrirex.Warrior_Glory")
+		},
+		{
+			"FittingsIron_DO",
+			new Fallback("Iron", 5f, "Solrirex.Warrior_Glory")
+		},
+		{
+			"FittingsSilver_DO",
+			new Fallback("Silver", 5f, "Solrirex.Warrior_Glory")
+		},
+		{
+			"FittingsBlackmetal_DO",
+			new Fallback("BlackMetal", 5f, "Solrirex.Warrior_Glory")
+		},
+		{
+			"FittingsFlametal_DO",
+			new Fallback("FlametalNew", 5f, "Solrirex.Warrior_Glory")
+		},
+		{
+			"GemstoneCelestine_DO",
+			new Fallback("GemstoneGreen", 1f, "Solrirex.Hunter_Legacy")
+		},
+		{
+			"GemstoneCryolite_DO",
+			new Fallback("GemstoneBlue", 1f, "Solrirex.Hunter_Legacy")
+		},
+		{
+			"LeatherResined_DO",
+			new Fallback("DeerHide", 2f, "Solrirex.Hunter_Legacy")
+		},
+		{
+			"LeatherGreased_DO",
+			new Fallback("TrollHide", 2f, "Solrirex.Hunter_Legacy")
+		},
+		{
+			"LeatherFrosted_DO",
+			new Fallback("WolfPelt", 2f, "Solrirex.Hunter_Legacy")
+		},
+		{
+			"LeatherTarred_DO",
+			new Fallback("LoxPelt", 2f, "Solrirex.Hunter_Legacy")
+		},
+		{
+			"LeatherSapped_DO",
+			new Fallback("ScaleHide", 2f, "Solrirex.Hunter_Legacy")
+		},
+		{
+			"LeatherCharred_DO",
+			new Fallback("AskHide", 1f, "Solrirex.Hunter_Legacy")
+		},
+		{
+			"WoodResined_DO",
+			new Fallback("Wood", 1f, "Solrirex.Artisan_Mastery")
+		},
+		{
+			"WoodTarred_DO",
+			new Fallback("FineWood", 1f, "Solrirex.Artisan_Mastery")
+		},
+		{
+			"DimEitr_DO",
+			new Fallback("GreydwarfEye", 0.33333334f, "Solrirex.Magic_Supremacy")
+		}
+	};
+
+	/// <summary>
+	/// When false, every mapped item is replaced even if its owning add-on is loaded.
+	/// </summary>
+	internal static bool UseCustomResources = true;
+
+	[HarmonyPatch(typeof(FejdStartup), "Awake")]
+	private static class FejdStartupAwakePatch
+	{
+		private static void Prefix()
+		{
+			Initialize();
+		}
+	}
+
+	private static bool _initialized;
+
+	private static void Initialize()
+	{
+		// The guard makes any repeated Awake assign the resolvers only once.
+		if (!_initialized)
+		{
+			_initialized = true;
+			ItemManager.Item.RequirementResolver = Resolve;
+			PieceManager.BuildPiece.RequirementResolver = Resolve;
+		}
+	}
+
+	/// <summary>
+	/// Unmapped names pass through unchanged. Example: 12 FittingsIron_DO becomes CeilToInt(12 / 5)
+	/// = 3 Iron, and 3 CoarseThread_DO becomes CeilToInt(1.5) = 2 LeatherScraps. An amount of 0
+	/// stays 0. A ratio below 1, as for DimEitr_DO, raises the count.
+	/// </summary>
+	private static (string, int) Resolve(string itemName, int amount)
+	{
+		if (!Fallbacks.TryGetValue(itemName, out var value))
+		{
+			return (itemName, amount);
+		}
+		// The custom item is kept only when custom resources are on and its owner is loaded.
+		if (UseCustomResources && Chainloader.PluginInfos.ContainsKey(value.OwnerGuid))
+		{
+			return (itemName, amount);
+		}
+		int item = Mathf.CeilToInt((float)amount / value.Ratio);
+		return (value.ItemName, item);
+	}
+}
