@@ -14,7 +14,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using Bog;
 using Distant_Origins.Shared;
 using UnityEngine;
 using WG;

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using JetBrains.Annotations;
+using UnityEngine;
+
+namespace ItemManager;
+
+public enum CraftingTable
+{
+	Workbench,
+	Custom
+}
+
+[PublicAPI]
+public class CraftingStationList
+{
+	public readonly List<CraftingStationConfig> Stations = new();
+
+	public void Add(CraftingTable table, int level) => Stations.Add(new CraftingStationConfig { Table = table, level = level });
+
+	public void Add(string customTable, int level) => Stations.Add(new CraftingStationConfig { Table = CraftingTable.Custom, level = level, custom = customTable });
+}
+
+public class CraftingStationConfig
+{
+	public CraftingTable Table;
+	public int level;
+	public string? custom;
+}
+
+[PublicAPI]
+public class RequiredResourceList
+{
+	public readonly List<Requirement> Requirements = new();
+
+	public void Add(string itemName, int amount) => Requirements.Add(new Requirement { itemName = itemName, amount = amount });
+}
+
+public struct Requirement
+{
+	public string itemName;
+	public int amount;
+}
+
+/// <summary>
+/// An item from the plug-in's bundle. When the object database awakes, its prefab joins the item
+/// list with one recipe per crafting station.
+/// </summary>
+[PublicAPI]
+public class Item
+{
+	private static readonly List<Item> RegisteredItems = new();
+
+	/// <summary>
+	/// Maps each resource name and amount when a recipe is built, e.g. to replace a material whose
+	/// add-on is absent.
+	/// </summary>
+	public static Func<string, int, (string, int)>? RequirementResolver;
+
+	public readonly GameObject Prefab;
+	public readonly CraftingStationList Crafting = new();
+	public readonly RequiredResourceList RequiredItems = new();
+	public readonly RequiredResourceList RequiredUpgradeItems = new();
+	public int CraftAmount = 1;
+
+	public Item(string assetBundleFileName, string prefabName, string folderName = "assets")
+		: this(PrefabManager.RegisterAssetBundle(assetBundleFileName, folderName), prefabName)
+	{
+	}
+
+	public Item(AssetBundle bundle, string prefabName)
+	{
+		Prefab = PrefabManager.RegisterPrefab(bundle, prefabName);
+		RegisteredItems.Add(this);
+	}
+
+	internal static void Patch_ObjectDBInit(ObjectDB __instance)
+	{
+		foreach (Item item in RegisteredItems)
+		{
+			if (!__instance.m_items.Contains(item.Prefab)) __instance.m_items.Add(item.Prefab);
+			foreach (CraftingStationConfig station in item.Crafting.Stations)
+			{
+				string stationName = station.Table == CraftingTable.Workbench ? "piece_workbench" : station.custom!;
+				Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+				recipe.name = $"{item.Prefab.name}_Recipe_{stationName}";
+				recipe.m_item = item.Prefab.GetComponent<ItemDrop>();
+				recipe.m_amount = item.CraftAmount;
+				recipe.m_craftingStation = ZNetScene.instance?.GetPrefab(stationName)?.GetComponent<CraftingStation>();
+				recipe.m_minStationLevel = station.level;
+				recipe.m_resources = item.GetRequirements(__instance);
+				__instance.m_recipes.Add(recipe);
+			}
+		}
+		__instance.UpdateRegisters();
+	}
+
+	private Piece.Requirement[] GetRequirements(ObjectDB objectDB)
+	{
+		List<Piece.Requirement> requirements = RequiredItems.Requirements.Select(r => Resolve(objectDB, r, false)).ToList();
+		foreach (Requirement upgrade in RequiredUpgradeItems.Requirements)
+		{
+			Piece.Requirement resolved = Resolve(objectDB, upgrade, true);
+			Piece.Requirement? existing = requirements.FirstOrDefault(r => r.m_resItem == resolved.m_resItem && r.m_amountPerLevel == 0);
+			if (existing != null) existing.m_amountPerLevel = resolved.m_amountPerLevel;
+			else requirements.Add(resolved);
+		}
+		return requirements.ToArray();
+	}
+
+	private static Piece.Requirement Resolve(ObjectDB objectDB, Requirement requirement, bool upgrade)
+	{
+		(string name, int amount) = RequirementResolver?.Invoke(requirement.itemName, requirement.amount) ?? (requirement.itemName, requirement.amount);
+		return new Piece.Requirement
+		{
+			m_resItem = objectDB.GetItemPrefab(name)?.GetComponent<ItemDrop>(),
+			m_amount = upgrade ? 0 : amount,
+			m_amountPerLevel = upgrade ? amount : 0,
+		};
+	}
+}

@@ -1,0 +1,131 @@
+// Stand-in for the game's status effects (StatusEffect, SE_Stats, SEMan) and skills.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+public class StatusEffect : ScriptableObject
+{
+    public string m_name = "";
+    public string m_tooltip = "";
+    public Sprite m_icon;
+    public float m_ttl;
+    public Character m_character;
+    protected float m_time;
+    private int m_nameHash;
+
+    public int NameHash() => m_nameHash != 0 ? m_nameHash : (m_nameHash = name.GetStableHashCode());
+
+    public StatusEffect Clone()
+    {
+        StatusEffect copy = (StatusEffect)MemberwiseClone();
+        copy.Register();
+        return copy;
+    }
+
+    public virtual void Setup(Character character) => m_character = character;
+    public virtual void ResetTime() => m_time = 0f;
+    public virtual void ModifySkillLevel(Skills.SkillType skill, ref float level) { }
+    public virtual void ModifyAttack(Skills.SkillType skill, ref HitData hitData) { }
+    public virtual string GetTooltipString() => m_tooltip;
+    public virtual bool IsDone() => m_ttl > 0f && m_time > m_ttl;
+}
+
+public class SE_Stats : StatusEffect
+{
+    public float m_healthRegenMultiplier = 1f;
+    public float m_staminaRegenMultiplier = 1f;
+    public Skills.SkillType m_skillLevel;
+    public float m_skillLevelModifier;
+    public Skills.SkillType m_skillLevel2;
+    public float m_skillLevelModifier2;
+    public Skills.SkillType m_modifyAttackSkill;
+    public float m_damageModifier = 1f;
+    public HitData.DamageTypes m_percentigeDamageModifiers;
+
+    public override void ModifySkillLevel(Skills.SkillType skill, ref float level)
+    {
+        if (skill == Skills.SkillType.None) return;
+        if (m_skillLevel == Skills.SkillType.All || m_skillLevel == skill) level += m_skillLevelModifier;
+        if (m_skillLevel2 == Skills.SkillType.All || m_skillLevel2 == skill) level += m_skillLevelModifier2;
+    }
+
+    /// <summary>The game's lines, one per stat the effect changes.</summary>
+    public override string GetTooltipString()
+    {
+        var sb = new StringBuilder(m_tooltip.Length > 0 ? m_tooltip + "\n" : "");
+        if (m_healthRegenMultiplier != 1f) sb.AppendFormat("$se_healthregen: <color=orange>{0}%</color>\n", ((m_healthRegenMultiplier - 1f) * 100f).ToString("+0;-0"));
+        if (m_staminaRegenMultiplier != 1f) sb.AppendFormat("$se_staminaregen: <color=orange>{0}%</color>\n", ((m_staminaRegenMultiplier - 1f) * 100f).ToString("+0;-0"));
+        if (m_skillLevel != Skills.SkillType.None) sb.AppendFormat("$skill_{0}: <color=orange>{1}</color>\n", m_skillLevel.ToString().ToLower(), m_skillLevelModifier.ToString("+0;-0"));
+        if (m_skillLevel2 != Skills.SkillType.None) sb.AppendFormat("$skill_{0}: <color=orange>{1}</color>\n", m_skillLevel2.ToString().ToLower(), m_skillLevelModifier2.ToString("+0;-0"));
+        return sb.ToString();
+    }
+}
+
+public class SEMan
+{
+    public static readonly int s_statusEffectWet = "Wet".GetStableHashCode();
+
+    public readonly List<StatusEffect> m_statusEffects = new();
+    protected readonly Character m_character;
+    protected readonly ZNetView m_nview;
+
+    public SEMan(Character character, ZNetView nview)
+    {
+        m_character = character;
+        m_nview = nview;
+    }
+
+    public List<StatusEffect> GetStatusEffects() => m_statusEffects;
+    public bool HaveStatusEffect(int nameHash) => m_statusEffects.Any(se => se.NameHash() == nameHash);
+    public StatusEffect GetStatusEffect(int nameHash) => m_statusEffects.FirstOrDefault(se => se.NameHash() == nameHash);
+
+    public StatusEffect AddStatusEffect(int nameHash, bool resetTime = false, int itemLevel = 0, float skillLevel = 0f, short variant = -1)
+    {
+        StatusEffect se = ObjectDB.instance?.GetStatusEffect(nameHash);
+        return se == null ? null : AddStatusEffect(se, resetTime, itemLevel, skillLevel, variant);
+    }
+
+    /// <summary>A running effect of the same name is kept (its time reset when asked); else a clone is added.</summary>
+    public StatusEffect AddStatusEffect(StatusEffect statusEffect, bool resetTime = false, int itemLevel = 0, float skillLevel = 0f, short variant = -1)
+    {
+        StatusEffect existing = GetStatusEffect(statusEffect.NameHash());
+        if (existing != null)
+        {
+            if (resetTime) existing.ResetTime();
+            return existing;
+        }
+        StatusEffect clone = statusEffect.Clone();
+        m_statusEffects.Add(clone);
+        clone.Setup(m_character);
+        return clone;
+    }
+
+    public bool RemoveStatusEffect(int nameHash, bool quiet = false) => m_statusEffects.RemoveAll(se => se.NameHash() == nameHash) > 0;
+
+    public void ModifySkillLevel(Skills.SkillType skill, ref float level)
+    {
+        foreach (StatusEffect se in m_statusEffects) se.ModifySkillLevel(skill, ref level);
+    }
+
+    public void ModifyAttack(Skills.SkillType skill, ref HitData hitData)
+    {
+        foreach (StatusEffect se in m_statusEffects) se.ModifyAttack(skill, ref hitData);
+    }
+}
+
+public class Skills
+{
+    public enum SkillType
+    {
+        None = 0, Swords = 1, Knives = 2, Clubs = 3, Polearms = 4, Spears = 5, Blocking = 6, Axes = 7, Bows = 8,
+        ElementalMagic = 9, BloodMagic = 10, Unarmed = 11, Pickaxes = 12, WoodCutting = 13, Crossbows = 14,
+        Jump = 100, Sneak = 101, Run = 102, Swim = 103, Fishing = 104, Cooking = 105, Farming = 106, Crafting = 107,
+        Ride = 110, All = 999
+    }
+
+    private readonly Dictionary<SkillType, float> m_levels = new();
+
+    public void SetSkillLevel(SkillType skill, float level) => m_levels[skill] = level;
+    public float GetSkillLevel(SkillType skill) => m_levels.TryGetValue(skill, out float level) ? level : 0f;
+}

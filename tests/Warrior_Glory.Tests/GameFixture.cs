@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using BepInEx.Bootstrap;
+using UnityEngine;
+using Warrior_Glory;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Warrior_Glory.Tests;
+
+/// <summary>
+/// Starts the plug-in once, the way the example does: through the loader stand-in, then the game's
+/// start-up calls. Vanilla things the jobs read (the hammer, stations, materials) are made first.
+/// </summary>
+public sealed class GameFixture : IDisposable
+{
+    public static readonly string[] VanillaItems =
+    {
+        "Bronze", "Iron", "Silver", "BlackMetal", "FlametalNew", "Wood", "Stone", "Coal", "BronzeNails", "IronNails",
+        "RoundLog", "DeerHide", "LeatherScraps", "TrollHide", "Flint", "FineWood", "LinenThread", "Blackwood"
+    };
+
+    public readonly string ConfigPath = Path.Combine(Path.GetTempPath(), "wg-tests-" + Guid.NewGuid().ToString("N"), "config");
+    public readonly Warrior_GloryPlugin Plugin;
+    public readonly GameObject Main;
+    public readonly PieceTable HammerTable;
+
+    public GameFixture()
+    {
+        Plugin = Chainloader.LoadPlugin<Warrior_GloryPlugin>(ConfigPath);
+        GameObject hammer = Vanilla("Hammer");
+        HammerTable = new GameObject("_HammerPieceTable").AddComponent<PieceTable>();
+        hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = HammerTable;
+        Main = new GameObject("_GameMain");
+        Main.SetActive(false);
+        Main.AddComponent<FejdStartup>();
+        ZNetScene scene = Main.AddComponent<ZNetScene>();
+        scene.m_prefabs.Add(Station("piece_workbench"));
+        scene.m_prefabs.Add(Station("forge"));
+        ObjectDB db = Main.AddComponent<ObjectDB>();
+        db.m_items.Add(hammer);
+        foreach (string name in VanillaItems) db.m_items.Add(Vanilla(name));
+        Main.SetActive(true);
+    }
+
+    public static GameObject Vanilla(string name)
+    {
+        GameObject go = new(name);
+        go.AddComponent<ItemDrop>().m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
+        return go;
+    }
+
+    private static GameObject Station(string name)
+    {
+        GameObject go = new(name);
+        go.AddComponent<CraftingStation>().m_name = "$piece_" + name;
+        return go;
+    }
+
+    public void Dispose()
+    {
+        Chainloader.UnloadPlugin(Plugin);
+    }
+}
+
+[CollectionDefinition("Game")]
+public sealed class GameCollection : ICollectionFixture<GameFixture>
+{
+}

@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using HarmonyLib;
+using ServerSync;
+using Xunit;
+
+namespace Warrior_Glory.Tests;
+
+[Collection("Game")]
+public class StartAndConfigTests
+{
+    private readonly GameFixture _game;
+
+    public StartAndConfigTests(GameFixture game) => _game = game;
+
+    private static ConfigSync Sync => ConfigSync.configSyncs.Single(s => s.Name == "Solrirex.Warrior_Glory");
+
+    private string CfgPath => Path.Combine(_game.ConfigPath, "Solrirex.Warrior_Glory.cfg");
+
+    [Fact]
+    public void Start_WritesEveryEntryToTheConfigFile_AndAppliesThePatches()
+    {
+        string text = File.ReadAllText(CfgPath);
+        foreach (ConfigEntryBase entry in _game.Plugin.Config.Entries)
+        {
+            Assert.Contains($"[{entry.Definition.Section}]", text);
+            Assert.Contains($"{entry.Definition.Key} = ", text);
+        }
+        Assert.True(_game.Plugin.Config.Entries.Count() > 40);
+        Assert.NotEmpty(Harmony.GetPatchInfo(AccessTools.Method(typeof(ZNet), "OnNewConnection"))!.Prefixes);
+        Assert.Contains(Harmony.GetAllPatchedMethods(), m => m.DeclaringType == typeof(ObjectDB) && m.Name == "Awake");
+    }
+
+    [Fact]
+    public void Config_SyncedEntriesCarryTheNoteAndAreRegistered_LocalOnesAreNot()
+    {
+        ConfigEntryBase locked = _game.Plugin.Config.Entries.Single(e => e.Definition.Key == "Lock Configuration");
+        Assert.EndsWith(" [Synced with Server]", locked.Description.Description);
+        Assert.Same(locked, Sync.LockingConfig.BaseConfig);
+        Assert.Contains(Sync.AllConfigs, c => c.BaseConfig == locked && c.SynchronizedConfig);
+
+        ConfigEntryBase customUi = _game.Plugin.Config.Entries.Single(e => e.Definition.Key == "Enable Custom UI");
+        Assert.Contains(Sync.AllConfigs, c => c.BaseConfig == customUi && !c.SynchronizedConfig);
+
+        foreach (string key in new[] { "Enable Generated Configs", "Use Custom Resources" })
+        {
+            ConfigEntryBase local = _game.Plugin.Config.Entries.Single(e => e.Definition.Key == key);
+            Assert.DoesNotContain("Synced with Server", local.Description.Description);
+            Assert.DoesNotContain(Sync.AllConfigs, c => c.BaseConfig == local);
+        }
+    }
+
+    [Fact]
+    public void Config_EditingTheFileReloadsTheValues_AndAMalformedFileKeepsThem()
+    {
+        var entry = (ConfigEntry<int>)_game.Plugin.Config.Entries.Single(e => e.Definition.Key == "Suppression Base Max Progress");
+        int fired = 0;
+        void OnChanged() => Interlocked.Increment(ref fired);
+        WarriorTechniqueSystemConfigs.DefinitionsChanged += OnChanged;
+        try
+        {
+            File.WriteAllText(CfgPath, File.ReadAllText(CfgPath).Replace("Suppression Base Max Progress = 12", "Suppression Base Max Progress = 20"));
+            Assert.True(SpinWait.SpinUntil(() => entry.Value == 20 && fired > 0, 5000));
+
+            var errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            void OnLog(object? s, LogEventArgs e) { if (e.Level == LogLevel.Error) errors.Enqueue(e.Data.ToString()!); }
+            Warrior_GloryPlugin.Warrior_GloryLogger.LogEvent += OnLog;
+            try
+            {
+                File.WriteAllText(CfgPath, File.ReadAllText(CfgPath).Replace("Suppression Base Max Progress = 20", "Suppression Base Max Progress = 7") + "\nthis line is not an entry\n");
+                Assert.True(SpinWait.SpinUntil(() => errors.Count >= 2, 5000));
+                Assert.Contains("There was an issue loading your Solrirex.Warrior_Glory.cfg", errors);
+                Assert.Contains("Please check your config entries for spelling and format!", errors);
+                Assert.Equal(20, entry.Value);
+            }
+            finally
+            {
+                Warrior_GloryPlugin.Warrior_GloryLogger.LogEvent -= OnLog;
+            }
+        }
+        finally
+        {
+            WarriorTechniqueSystemConfigs.DefinitionsChanged -= OnChanged;
+            entry.Value = 12;
+        }
+    }
+}
