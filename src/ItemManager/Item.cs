@@ -77,9 +77,13 @@ public class Item
 
 	internal static void Patch_ObjectDBInit(ObjectDB __instance)
 	{
+		foreach (Item item in RegisteredItems.Where(item => !__instance.m_items.Contains(item.Prefab)))
+		{
+			__instance.m_items.Add(item.Prefab);
+		}
+		__instance.UpdateRegisters();
 		foreach (Item item in RegisteredItems)
 		{
-			if (!__instance.m_items.Contains(item.Prefab)) __instance.m_items.Add(item.Prefab);
 			foreach (CraftingStationConfig station in item.Crafting.Stations)
 			{
 				string stationName = station.Table == CraftingTable.Workbench ? "piece_workbench" : station.custom!;
@@ -93,7 +97,6 @@ public class Item
 				__instance.m_recipes.Add(recipe);
 			}
 		}
-		__instance.UpdateRegisters();
 	}
 
 	private Piece.Requirement[] GetRequirements(ObjectDB objectDB)

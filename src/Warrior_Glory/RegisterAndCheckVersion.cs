@@ -16,7 +16,7 @@ public static class RegisterAndCheckVersion
 		peer.m_rpc.Register<ZPackage>("Warrior_Glory_VersionCheck", RpcHandlers.RPC_Warrior_Glory_Version);
 		Warrior_GloryPlugin.Warrior_GloryLogger.LogInfo($"Invoking version check");
 		ZPackage zPackage = new ZPackage();
-		zPackage.Write("1.1.1");
+		zPackage.Write(Warrior_GloryPlugin.ModVersion);
 		peer.m_rpc.Invoke("Warrior_Glory_VersionCheck", zPackage);
 	}
 }

@@ -267,7 +267,7 @@ namespace Warrior_Glory
             BuildPiece warriorForgeExt3 = new BuildPiece("warrior_glory", "WarriorForgeExt3_DO");
             // This needs FittingsSilver_DO, which is crafted at this forge. Silver fittings
             // therefore have to be made before this extension can be placed.
-            warriorForgeExt3.RequiredItems.Add("WoodResin_DO", 10, true);
+            warriorForgeExt3.RequiredItems.Add("WoodResined_DO", 10, true);
             warriorForgeExt3.RequiredItems.Add("Silver", 8, true);
             warriorForgeExt3.RequiredItems.Add("FittingsSilver_DO", 10, true);
             warriorForgeExt3.Category.Set("Distant Origins");

@@ -40,6 +40,7 @@ public class ZNet : MonoBehaviour
         if (peer == null) return;
         m_peers.Remove(peer);
         peer.m_rpc.m_socket.Close();
+        peer.m_rpc.m_remote?.m_socket.Close();
         if (!m_isServer) m_connectionStatus = ConnectionStatus.ErrorDisconnected;
     }
 
@@ -90,22 +91,42 @@ public class ZRpc
     internal ZRpc m_remote;
     internal ZNet m_znet;
     private readonly Dictionary<string, Action<ZRpc, object[]>> m_functions = new();
+    private readonly List<(string method, object[] args)> m_inFlight = new();
 
     public ZRpc(ISocket socket) { m_socket = socket; }
 
-    public void Register(string name, Action<ZRpc> f) => m_functions[name] = (rpc, _) => f(rpc);
-    public void Register<T>(string name, Action<ZRpc, T> f) => m_functions[name] = (rpc, args) => f(rpc, (T)args[0]);
+    public void Register(string name, Action<ZRpc> f) => Register(name, (rpc, _) => f(rpc));
+    public void Register<T>(string name, Action<ZRpc, T> f) => Register(name, (rpc, args) => f(rpc, (T)args[0]));
+
+    /// <summary>A message that reached this side before its handler did is handled now, as it would arrive later over a network.</summary>
+    private void Register(string name, Action<ZRpc, object[]> f)
+    {
+        m_functions[name] = f;
+        foreach (var message in m_inFlight.Where(m => m.method == name).ToList())
+        {
+            m_inFlight.Remove(message);
+            Receive(message.method, message.args);
+        }
+    }
 
     /// <summary>Delivers to the other side's handler of that name; nothing happens while the link is closed.</summary>
     public void Invoke(string method, params object[] parameters)
     {
-        ZRpc target = m_remote;
-        if (target == null || !m_socket.IsConnected() || !target.m_socket.IsConnected()) return;
-        if (!target.m_functions.TryGetValue(method, out Action<ZRpc, object[]> handler)) return;
-        object[] copies = parameters.Select(p => p is ZPackage pkg ? new ZPackage(pkg) : p).ToArray();
+        if (m_remote == null || !m_socket.IsConnected()) return;
+        m_remote.Receive(method, parameters.Select(p => p is ZPackage pkg ? new ZPackage(pkg) : p).ToArray());
+    }
+
+    private void Receive(string method, object[] args)
+    {
+        if (!m_socket.IsConnected()) return;
+        if (!m_functions.TryGetValue(method, out Action<ZRpc, object[]> handler))
+        {
+            m_inFlight.Add((method, args));
+            return;
+        }
         ZNet previous = ZNet.instance;
-        ZNet.instance = target.m_znet ?? previous;
-        try { handler(target, copies); }
+        ZNet.instance = m_znet ?? previous;
+        try { handler(this, args); }
         finally { ZNet.instance = previous; }
     }
 }
