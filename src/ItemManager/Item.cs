@@ -65,13 +65,8 @@ public class Item
 	public int CraftAmount = 1;
 
 	public Item(string assetBundleFileName, string prefabName, string folderName = "assets")
-		: this(PrefabManager.RegisterAssetBundle(assetBundleFileName, folderName), prefabName)
 	{
-	}
-
-	public Item(AssetBundle bundle, string prefabName)
-	{
-		Prefab = PrefabManager.RegisterPrefab(bundle, prefabName);
+		Prefab = PrefabManager.RegisterPrefab(PrefabManager.RegisterAssetBundle(assetBundleFileName, folderName), prefabName);
 		RegisteredItems.Add(this);
 	}
 

@@ -23,13 +23,20 @@ public class NetworkTests
         return pkg;
     }
 
-    [Fact]
-    public void Handshake_SameVersionIsValidated_AnotherVersionIsRefused()
+    /// <summary>A server and a client of this build, connected on both sides.</summary>
+    private static (ZNet server, ZNet client, ZNetPeer onServer, ZNetPeer onClient) Connected()
     {
         ZNet server = NewZNet(true), client = NewZNet(false);
         var (onServer, onClient) = ZNet.Link(server, "server", client, "client");
         server.OnNewConnection(onServer);
         client.OnNewConnection(onClient);
+        return (server, client, onServer, onClient);
+    }
+
+    [Fact]
+    public void Handshake_SameVersionIsValidated_AnotherVersionIsRefused()
+    {
+        var (server, _, onServer, _) = Connected();
         Assert.Contains(onServer.m_rpc, RpcHandlers.ValidatedPeers);
         Assert.Empty(Warrior_GloryPlugin.ConnectionError);
 
@@ -63,10 +70,7 @@ public class NetworkTests
     [Fact]
     public void Disconnect_RemovesThePeerOnTheServerOnly()
     {
-        ZNet server = NewZNet(true), client = NewZNet(false);
-        var (onServer, onClient) = ZNet.Link(server, "server", client, "client");
-        server.OnNewConnection(onServer);
-        client.OnNewConnection(onClient);
+        var (server, client, onServer, onClient) = Connected();
         RpcHandlers.ValidatedPeers.Add(onClient.m_rpc);
         try
         {
