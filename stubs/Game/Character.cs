@@ -107,9 +107,9 @@ public class Humanoid : Character
 
     public ItemDrop.ItemData GetCurrentWeapon() => m_rightItem ?? m_leftItem ?? m_unarmedWeapon;
 
+    /// <summary>A stagger or death drops the running attack without stopping it.</summary>
     internal void ClearAttack()
     {
-        m_currentAttack?.Stop();
         m_currentAttack = null;
     }
 

@@ -50,14 +50,18 @@ public class SE_Stats : StatusEffect
         if (m_skillLevel2 == Skills.SkillType.All || m_skillLevel2 == skill) level += m_skillLevelModifier2;
     }
 
-    /// <summary>The game's lines, one per stat the effect changes.</summary>
+    /// <summary>The game's lines, one per stat the effect changes, then the damage modifiers and the duration.</summary>
     public override string GetTooltipString()
     {
         var sb = new StringBuilder(m_tooltip.Length > 0 ? m_tooltip + "\n" : "");
         if (m_healthRegenMultiplier != 1f) sb.AppendFormat("$se_healthregen: <color=orange>{0}%</color>\n", ((m_healthRegenMultiplier - 1f) * 100f).ToString("+0;-0"));
         if (m_staminaRegenMultiplier != 1f) sb.AppendFormat("$se_staminaregen: <color=orange>{0}%</color>\n", ((m_staminaRegenMultiplier - 1f) * 100f).ToString("+0;-0"));
-        if (m_skillLevel != Skills.SkillType.None) sb.AppendFormat("$skill_{0}: <color=orange>{1}</color>\n", m_skillLevel.ToString().ToLower(), m_skillLevelModifier.ToString("+0;-0"));
-        if (m_skillLevel2 != Skills.SkillType.None) sb.AppendFormat("$skill_{0}: <color=orange>{1}</color>\n", m_skillLevel2.ToString().ToLower(), m_skillLevelModifier2.ToString("+0;-0"));
+        if (m_skillLevel != Skills.SkillType.None) sb.AppendFormat("$skill_{0} <color=orange>{1}</color>\n", m_skillLevel.ToString().ToLower(), m_skillLevelModifier.ToString("+0;-0"));
+        if (m_skillLevel2 != Skills.SkillType.None) sb.AppendFormat("$skill_{0} <color=orange>{1}</color>\n", m_skillLevel2.ToString().ToLower(), m_skillLevelModifier2.ToString("+0;-0"));
+        HitData.DamageTypes d = m_percentigeDamageModifiers;
+        foreach ((string type, float mod) in new[] { ("blunt", d.m_blunt), ("slash", d.m_slash), ("pierce", d.m_pierce), ("chop", d.m_chop), ("pickaxe", d.m_pickaxe), ("fire", d.m_fire), ("frost", d.m_frost), ("lightning", d.m_lightning), ("poison", d.m_poison), ("spirit", d.m_spirit) })
+            if (mod != 0f) sb.AppendFormat("$inventory_{0}: <color=orange>{1}%</color>\n", type, (mod * 100f).ToString("+0;-0"));
+        if (m_ttl > 1f) sb.AppendFormat("$se_ttl: <color=orange>{0}</color>\n", m_ttl);
         return sb.ToString();
     }
 }
