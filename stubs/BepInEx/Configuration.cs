@@ -193,7 +193,10 @@ namespace BepInEx.Configuration
                 }
             }
             foreach (var orphan in _orphans) sb.AppendLine($"[{orphan.Key.Item1}]").AppendLine($"{orphan.Key.Item2} = {orphan.Value}").AppendLine();
-            File.WriteAllText(ConfigFilePath, sb.ToString());
+            // Written whole and moved in place, so a reader never sees half a file.
+            string temp = ConfigFilePath + ".tmp";
+            File.WriteAllText(temp, sb.ToString());
+            File.Move(temp, ConfigFilePath, true);
         }
 
         internal void OnSettingChanged(object sender, ConfigEntryBase entry)

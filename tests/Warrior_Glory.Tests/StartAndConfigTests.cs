@@ -21,6 +21,14 @@ public class StartAndConfigTests
 
     private string CfgPath => Path.Combine(_game.ConfigPath, "Solrirex.Warrior_Glory.cfg");
 
+    /// <summary>An editor saving the file whole, so the watcher never reads it half written.</summary>
+    private void SaveCfg(string text)
+    {
+        string temp = Path.GetTempFileName();
+        File.WriteAllText(temp, text);
+        File.Move(temp, CfgPath, true);
+    }
+
     [Fact]
     public void Start_WritesEveryEntryToTheConfigFile_AndAppliesThePatches()
     {
@@ -63,7 +71,7 @@ public class StartAndConfigTests
         WarriorTechniqueSystemConfigs.DefinitionsChanged += OnChanged;
         try
         {
-            File.WriteAllText(CfgPath, File.ReadAllText(CfgPath).Replace("Suppression Base Max Progress = 12", "Suppression Base Max Progress = 20"));
+            SaveCfg(File.ReadAllText(CfgPath).Replace("Suppression Base Max Progress = 12", "Suppression Base Max Progress = 20"));
             Assert.True(SpinWait.SpinUntil(() => entry.Value == 20 && fired > 0, 5000));
 
             var errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
@@ -71,7 +79,7 @@ public class StartAndConfigTests
             Warrior_GloryPlugin.Warrior_GloryLogger.LogEvent += OnLog;
             try
             {
-                File.WriteAllText(CfgPath, File.ReadAllText(CfgPath).Replace("Suppression Base Max Progress = 20", "Suppression Base Max Progress = 7") + "\nthis line is not an entry\n");
+                SaveCfg(File.ReadAllText(CfgPath).Replace("Suppression Base Max Progress = 20", "Suppression Base Max Progress = 7") + "\nthis line is not an entry\n");
                 Assert.True(SpinWait.SpinUntil(() => errors.Count >= 2, 5000));
                 Assert.Contains("There was an issue loading your Solrirex.Warrior_Glory.cfg", errors);
                 Assert.Contains("Please check your config entries for spelling and format!", errors);
