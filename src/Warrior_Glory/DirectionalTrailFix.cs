@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Warrior_Glory
@@ -13,6 +14,9 @@ namespace Warrior_Glory
         public static void RegisterVisual(GameObject visual, string prefabName)
         {
             if (visual == null || string.IsNullOrEmpty(prefabName)) return;
+            // Right-hand copies are destroyed by the game without an unregister call, so visuals
+            // that are gone are dropped here.
+            foreach (GameObject gone in Visuals.Keys.Where(v => v == null).ToList()) Visuals.Remove(gone);
             Visuals[visual] = prefabName;
         }
 

@@ -62,13 +62,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            T copy = Instantiate(original);
-            Transform t = copy is GameObject go ? go.transform : ((Component)(Object)copy).transform;
-            t.SetParent(parent, worldPositionStays);
-            return copy;
-        }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
@@ -79,7 +73,10 @@ namespace UnityEngine
             return copy;
         }
 
-        public static Object Instantiate(Object original)
+        public static Object Instantiate(Object original) => Instantiate(original, null, false);
+
+        /// <summary>The copy is under its parent before it wakes, as in Unity.</summary>
+        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
         {
             switch (original)
             {
@@ -89,11 +86,12 @@ namespace UnityEngine
                     GameObject copy = go.CloneHierarchy(null, map);
                     copy.name = go.name + "(Clone)";
                     foreach (GameObject made in map.Values.OfType<GameObject>()) made.RemapReferences(map);
+                    if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
                     copy.AwakeHierarchy();
                     return copy;
                 }
                 case Component c:
-                    return ((GameObject)Instantiate(c.gameObject)).GetComponent(c.GetType());
+                    return ((GameObject)Instantiate(c.gameObject, parent, worldPositionStays)).GetComponent(c.GetType());
                 default:
                 {
                     Object copy = (Object)original.MemberwiseClone();
