@@ -102,7 +102,8 @@ public class Humanoid : Character
     }
 
     public Inventory GetInventory() => m_inventory;
-    public override bool InAttack() => m_currentAttack != null;
+    /// <summary>In attack while an attack runs and the animator plays its state (only triggered states play here).</summary>
+    public override bool InAttack() => m_currentAttack != null && m_animator != null && m_animator.GetCurrentAnimatorClipInfo(0).Length > 0;
     public Attack GetCurrentAttack() => m_currentAttack;
 
     public ItemDrop.ItemData GetCurrentWeapon() => m_rightItem ?? m_leftItem ?? m_unarmedWeapon;

@@ -27,6 +27,8 @@ public class Attack
     internal float m_time;
     internal float m_attackTimer;
     internal bool m_abortAttack;
+    private bool m_inAttackState;
+    private bool m_animationDone;
     internal int m_currentAttackCainLevel;
 
     public Attack Clone() => (Attack)MemberwiseClone();
@@ -44,13 +46,16 @@ public class Attack
         return true;
     }
 
+    /// <summary>The attack is done once the animator has left its state.</summary>
     public void Update(float dt)
     {
         m_time += dt;
         m_attackTimer += dt;
+        if (m_character != null && m_character.InAttack()) m_inAttackState = true;
+        else if (m_inAttackState) m_animationDone = true;
     }
 
-    public bool IsDone() => m_abortAttack;
+    public bool IsDone() => m_abortAttack || m_animationDone;
 
     public bool CanStartChainAttack() => m_time >= m_chainTime;
 

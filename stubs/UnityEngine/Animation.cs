@@ -1,7 +1,7 @@
 // Stand-in for Unity's animation types (Animator, RuntimeAnimatorController,
 // AnimatorOverrideController, AnimationClip, AnimationEvent). A controller maps triggers to clips;
-// the Animator plays the triggered clip (through any overrides), moves it on Update and sends the
-// clip's events to the components on its GameObject.
+// a trigger takes the Animator into its state on the next Update, which plays the clip (through any
+// overrides), moves it on and sends the clip's events to the components on its GameObject.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -106,6 +106,7 @@ namespace UnityEngine
     {
         private AnimationClip m_playing;
         private float m_time;
+        private string m_trigger;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
@@ -115,8 +116,11 @@ namespace UnityEngine
 
         public static int StringToHash(string name) => name.GetHashCode();
 
-        /// <summary>The clip its state plays, through the overrides that apply now.</summary>
-        public void SetTrigger(string name)
+        /// <summary>Set now, taken on the next Update.</summary>
+        public void SetTrigger(string name) => m_trigger = name;
+
+        /// <summary>The trigger's state starts its clip, through the overrides that apply then.</summary>
+        private void TakeTrigger(string name)
         {
             RuntimeAnimatorController controller = runtimeAnimatorController;
             if (controller?.Base == null || !controller.Base.m_triggers.TryGetValue(name, out string clipName)) return;
@@ -141,9 +145,11 @@ namespace UnityEngine
             return new AnimatorStateInfo { normalizedTime = clip.length > 0 ? m_time / clip.length : 1f, length = clip.length, shortNameHash = StringToHash(m_playing.name), fullPathHash = StringToHash(m_playing.name) };
         }
 
-        /// <summary>Moves the clip on by dt times the speed and sends the events passed on the way; at its end the clip stops.</summary>
+        /// <summary>Takes a set trigger, moves the clip on by dt times the speed and sends the events passed on the way; at its end the clip stops.</summary>
         public void Update(float deltaTime)
         {
+            if (m_trigger != null) TakeTrigger(m_trigger);
+            m_trigger = null;
             AnimationClip clip = CurrentClip;
             if (clip == null) return;
             float from = m_time;
