@@ -52,6 +52,26 @@ namespace UnityEngine
     public static class GUI
     {
         public static GUISkin skin { get; } = new();
+
+        /// <summary>Every texture and label drawn at a fixed place, in order.</summary>
+        public static readonly List<(string Kind, Rect Position, string Text, Texture Image, GUIStyle Style)> Drawn = new();
+        public static void DrawTexture(Rect position, Texture image) => Drawn.Add(("DrawTexture", position, null, image, null));
+        public static void Label(Rect position, string text, GUIStyle style) => Drawn.Add(("Label", position, text, null, style));
+    }
+
+    public static class ColorUtility
+    {
+        /// <summary>Reads "#RGB", "#RRGGBB" or "#RRGGBBAA".</summary>
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = Color.white;
+            string hex = htmlString?.StartsWith("#") == true ? htmlString.Substring(1) : "";
+            if (hex.Length == 3) hex = string.Concat(hex[0], hex[0], hex[1], hex[1], hex[2], hex[2]);
+            if (hex.Length == 6) hex += "FF";
+            if (hex.Length != 8 || !uint.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out uint v)) return false;
+            color = new Color((v >> 24) / 255f, (v >> 16 & 255) / 255f, (v >> 8 & 255) / 255f, (v & 255) / 255f);
+            return true;
+        }
     }
 
     public static class GUILayout
