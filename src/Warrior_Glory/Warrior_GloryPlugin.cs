@@ -55,6 +55,7 @@ namespace Warrior_Glory
         internal static bool EnableGeneratedConfigs;
         private ConfigEntry<Toggle> _enableGeneratedConfigs = null!;
         private ConfigEntry<Toggle> _useCustomResources = null!;
+        private FileSystemWatcher _watcher = null!;
 
         /// <summary>
         /// The minimum required version equals the current version, so a client and a server
@@ -1563,7 +1564,9 @@ namespace Warrior_Glory
         {
             // The filter is the bare file name rather than a pattern, so edits to other plugins'
             // configs in the same folder raise no events here.
-            FileSystemWatcher watcher = new FileSystemWatcher(BepInEx.Paths.ConfigPath, ConfigFileName);
+            // Held in a field: a watcher that nothing references can be collected, and then no
+            // event is raised any more.
+            FileSystemWatcher watcher = _watcher = new FileSystemWatcher(BepInEx.Paths.ConfigPath, ConfigFileName);
             watcher.Changed += ReadConfigValues;
             watcher.Created += ReadConfigValues;
             watcher.Renamed += ReadConfigValues;

@@ -2,6 +2,7 @@
 // main-thread helper, and the Chainloader that does the loader's part (put a plug-in on a new
 // GameObject so Awake runs, and enter it in PluginInfos under its GUID).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -56,32 +57,31 @@ namespace BepInEx
 
     public static class ThreadingHelper
     {
-        /// <summary>
-        /// The game's main thread stands for itself here: with no frame loop to wait for, a
-        /// marshalled call runs at once on the caller's thread.
-        /// </summary>
-        public static ISynchronizeInvoke SynchronizingObject { get; } = new Immediate();
+        private static readonly ConcurrentQueue<(Delegate, object[])> s_queue = new();
 
-        private sealed class Immediate : ISynchronizeInvoke
+        /// <summary>
+        /// Marshals a call onto the game's main thread: it is queued and runs at the main thread's
+        /// next frame, which the host gives with <see cref="RunMainThreadQueue"/>.
+        /// </summary>
+        public static ISynchronizeInvoke SynchronizingObject { get; } = new MainThread();
+
+        public static void RunMainThreadQueue()
         {
-            public bool InvokeRequired => false;
+            while (s_queue.TryDequeue(out var call)) call.Item1.DynamicInvoke(call.Item2);
+        }
+
+        private sealed class MainThread : ISynchronizeInvoke
+        {
+            public bool InvokeRequired => true;
 
             public IAsyncResult BeginInvoke(Delegate method, object[] args)
             {
-                method.DynamicInvoke(args);
-                return new Done();
+                s_queue.Enqueue((method, args));
+                return null;
             }
 
             public object EndInvoke(IAsyncResult result) => null;
-            public object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
-
-            private sealed class Done : IAsyncResult
-            {
-                public object AsyncState => null;
-                public System.Threading.WaitHandle AsyncWaitHandle { get; } = new System.Threading.ManualResetEvent(true);
-                public bool CompletedSynchronously => true;
-                public bool IsCompleted => true;
-            }
+            public object Invoke(Delegate method, object[] args) => throw new NotSupportedException("Only queued calls reach the main thread.");
         }
     }
 }

@@ -152,6 +152,8 @@ namespace BepInEx.Configuration
             return entry;
         }
 
+        private bool m_reloading;
+
         /// <summary>Reads the file again; a malformed line throws and leaves the values as they were.</summary>
         public void Reload()
         {
@@ -172,10 +174,9 @@ namespace BepInEx.Configuration
                 if (_entries.TryGetValue(pair.Key, out ConfigEntryBase entry)) parsed.Add((entry, TomlTypeConverter.ConvertToValue(pair.Value, entry.SettingType)));
                 else _orphans[pair.Key] = pair.Value;
             }
-            bool save = SaveOnConfigSet;
-            SaveOnConfigSet = false;
+            m_reloading = true;
             try { foreach ((ConfigEntryBase entry, object value) in parsed) entry.BoxedValue = value; }
-            finally { SaveOnConfigSet = save; }
+            finally { m_reloading = false; }
         }
 
         public void Save()
@@ -202,7 +203,7 @@ namespace BepInEx.Configuration
         internal void OnSettingChanged(object sender, ConfigEntryBase entry)
         {
             SettingChanged?.Invoke(sender, new SettingChangedEventArgs(entry));
-            if (SaveOnConfigSet) Save();
+            if (SaveOnConfigSet && !m_reloading) Save();
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using BepInEx;
 using BepInEx.Bootstrap;
 using UnityEngine;
 using Warrior_Glory;
@@ -57,6 +58,20 @@ public sealed class GameFixture : IDisposable
         go.AddComponent<CraftingStation>().m_name = "$piece_" + name;
         return go;
     }
+
+    public string CfgPath => Path.Combine(ConfigPath, "Solrirex.Warrior_Glory.cfg");
+
+    /// <summary>An editor saving the config file whole, so the watcher never reads it half written.</summary>
+    public void SaveCfg(string text)
+    {
+        string temp = Path.GetTempFileName();
+        File.WriteAllText(temp, text);
+        File.Move(temp, CfgPath, true);
+    }
+
+    /// <summary>The game's frames go on (the main thread runs what was marshalled to it) until the condition holds, 5 s at most.</summary>
+    public static bool Frames(Func<bool> condition) =>
+        System.Threading.SpinWait.SpinUntil(() => { ThreadingHelper.RunMainThreadQueue(); return condition(); }, 5000);
 
     public void Dispose()
     {

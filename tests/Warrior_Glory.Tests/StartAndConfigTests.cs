@@ -19,20 +19,10 @@ public class StartAndConfigTests
 
     private static ConfigSync Sync => ConfigSync.configSyncs.Single(s => s.Name == "Solrirex.Warrior_Glory");
 
-    private string CfgPath => Path.Combine(_game.ConfigPath, "Solrirex.Warrior_Glory.cfg");
-
-    /// <summary>An editor saving the file whole, so the watcher never reads it half written.</summary>
-    private void SaveCfg(string text)
-    {
-        string temp = Path.GetTempFileName();
-        File.WriteAllText(temp, text);
-        File.Move(temp, CfgPath, true);
-    }
-
     [Fact]
     public void Start_WritesEveryEntryToTheConfigFile_AndAppliesThePatches()
     {
-        string text = File.ReadAllText(CfgPath);
+        string text = File.ReadAllText(_game.CfgPath);
         foreach (ConfigEntryBase entry in _game.Plugin.Config.Entries)
         {
             Assert.Contains($"[{entry.Definition.Section}]", text);
@@ -67,20 +57,23 @@ public class StartAndConfigTests
     {
         var entry = (ConfigEntry<int>)_game.Plugin.Config.Entries.Single(e => e.Definition.Key == "Suppression Base Max Progress");
         int fired = 0;
-        void OnChanged() => Interlocked.Increment(ref fired);
+        void OnChanged() => fired++;
         WarriorTechniqueSystemConfigs.DefinitionsChanged += OnChanged;
+        // The watcher has to outlive a collection.
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
         try
         {
-            SaveCfg(File.ReadAllText(CfgPath).Replace("Suppression Base Max Progress = 12", "Suppression Base Max Progress = 20"));
-            Assert.True(SpinWait.SpinUntil(() => entry.Value == 20 && fired > 0, 5000));
+            _game.SaveCfg(File.ReadAllText(_game.CfgPath).Replace("Suppression Base Max Progress = 12", "Suppression Base Max Progress = 20"));
+            Assert.True(GameFixture.Frames(() => entry.Value == 20 && fired > 0));
 
-            var errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
-            void OnLog(object? s, LogEventArgs e) { if (e.Level == LogLevel.Error) errors.Enqueue(e.Data.ToString()!); }
+            var errors = new System.Collections.Generic.List<string>();
+            void OnLog(object? s, LogEventArgs e) { if (e.Level == LogLevel.Error) errors.Add(e.Data.ToString()!); }
             Warrior_GloryPlugin.Warrior_GloryLogger.LogEvent += OnLog;
             try
             {
-                SaveCfg(File.ReadAllText(CfgPath).Replace("Suppression Base Max Progress = 20", "Suppression Base Max Progress = 7") + "\nthis line is not an entry\n");
-                Assert.True(SpinWait.SpinUntil(() => errors.Count >= 2, 5000));
+                _game.SaveCfg(File.ReadAllText(_game.CfgPath).Replace("Suppression Base Max Progress = 20", "Suppression Base Max Progress = 7") + "\nthis line is not an entry\n");
+                Assert.True(GameFixture.Frames(() => errors.Count >= 2));
                 Assert.Contains("There was an issue loading your Solrirex.Warrior_Glory.cfg", errors);
                 Assert.Contains("Please check your config entries for spelling and format!", errors);
                 Assert.Equal(20, entry.Value);

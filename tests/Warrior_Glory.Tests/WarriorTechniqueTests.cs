@@ -28,34 +28,10 @@ public class WarriorTechniqueTests
     private static string Canonical(ConfigEntryBase entry) =>
         string.Join("\n", ((string)entry.DefaultValue).Split('\n').Where(l => !l.StartsWith("#")));
 
-    private string CfgPath => Path.Combine(_game.ConfigPath, "Solrirex.Warrior_Glory.cfg");
-
     private static void Restore(params ConfigEntryBase[] entries)
     {
         foreach (ConfigEntryBase entry in entries) entry.BoxedValue = entry.DefaultValue;
     }
-
-    /// <summary>
-    /// Every save rewrites the file and the watcher reloads it on its own thread, which would race
-    /// the values a test sets: wait until no write is pending, then set values without saving.
-    /// </summary>
-    private sealed class NoSaves : IDisposable
-    {
-        private readonly ConfigFile _config;
-        private readonly bool _saves;
-
-        public NoSaves(WarriorTechniqueTests test)
-        {
-            _config = test._game.Plugin.Config;
-            test.WaitQuiet();
-            _saves = _config.SaveOnConfigSet;
-            _config.SaveOnConfigSet = false;
-        }
-
-        public void Dispose() => _config.SaveOnConfigSet = _saves;
-    }
-
-    private void WaitQuiet() => SpinWait.SpinUntil(() => DateTime.UtcNow - File.GetLastWriteTimeUtc(CfgPath) > TimeSpan.FromMilliseconds(300), 5000);
 
     [Fact]
     public void Settings_DefaultListsGiveTheDefinitions_AndAFileEditRebuildsThem()
@@ -68,29 +44,26 @@ public class WarriorTechniqueTests
         {
             if ((string)entry.BoxedValue == list.Replace(@"\n", "\n")) seen = Defs.GetActivationSourceDefs().ToArray();
         }
-        WaitQuiet();
-        string original = File.ReadAllText(CfgPath);
+        string original = File.ReadAllText(_game.CfgPath);
         Defs.DefinitionsChanged += OnChanged;
         try
         {
-            File.WriteAllText(CfgPath, Regex.Replace(original, "^" + ActivationKey + " = .*$", ActivationKey + " = " + list, RegexOptions.Multiline));
-            Assert.True(SpinWait.SpinUntil(() => seen != null, 5000));
+            _game.SaveCfg(Regex.Replace(original, "^" + ActivationKey + " = .*$", ActivationKey + " = " + list, RegexOptions.Multiline));
+            Assert.True(GameFixture.Frames(() => seen != null));
             var def = Assert.Single(seen!);
             Assert.Equal(("A", WarriorTechniqueSourceType.Item, "Axe_DO", WarriorTechniqueType.Discipline), (def.DisplayName, def.SourceType, def.SourceName, def.TechniqueType));
         }
         finally
         {
             Defs.DefinitionsChanged -= OnChanged;
-            File.WriteAllText(CfgPath, original);
-            SpinWait.SpinUntil(() => Equals(entry.BoxedValue, entry.DefaultValue), 5000);
-            WaitQuiet();
-        }
+            _game.SaveCfg(original);
+            GameFixture.Frames(() => Equals(entry.BoxedValue, entry.DefaultValue));
+            }
     }
 
     [Fact]
     public void Settings_ModifierAndOnProcRowsFollowTheirOwnRules()
     {
-        using var quiet = new NoSaves(this);
         ConfigEntryBase modifiers = Entry(ModifierKey), onProc = Entry(OnProcKey);
         try
         {
@@ -123,7 +96,6 @@ public class WarriorTechniqueTests
     [Fact]
     public void Editor_WritesAnAddedRow_ADeletedRow_AndRestoreBackToTheEntry()
     {
-        using var quiet = new NoSaves(this);
         ConfigEntryBase entry = Entry(ActivationKey);
         string rows = Canonical(entry);
         try
@@ -149,7 +121,6 @@ public class WarriorTechniqueTests
     [Fact]
     public void Editor_FieldEditsAreWrittenCleaned_AndUntouchedFieldsWriteNothing()
     {
-        using var quiet = new NoSaves(this);
         ConfigEntryBase activation = Entry(ActivationKey), modifiers = Entry(ModifierKey), onProc = Entry(OnProcKey);
         try
         {
@@ -234,7 +205,6 @@ public class WarriorTechniqueTests
     [Fact]
     public void Techniques_SuppressionReadiesAfterTwelveHits_TheHudShowsIt_AndTheNextHitProcs()
     {
-        using var quiet = new NoSaves(this);
         using var scene = new Scene();
         scene.Equip("ArmorCrusaderTrinket_DO");
         scene.Hit(12);
@@ -255,7 +225,6 @@ public class WarriorTechniqueTests
     [Fact]
     public void Techniques_ModifiersSwitchesAndSourcesDecideWhatCounts()
     {
-        using var quiet = new NoSaves(this);
         var enabled = (ConfigEntry<bool>)Entry("Enable Warrior Technique System");
         var ui = (ConfigEntry<bool>)Entry("Enable Custom UI");
         var baseProgress = (ConfigEntry<int>)Entry("Suppression Base Max Progress");
