@@ -12,24 +12,6 @@ namespace Warrior_Glory.Tests;
 [Collection("Game")]
 public class ExtraStatsTests
 {
-    /// <summary>A player as the game makes one: body, view, equipment, animation sync, and a model with its animator.</summary>
-    internal static Player NewPlayer()
-    {
-        GameObject go = new("TestPlayer");
-        go.SetActive(false);
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<ZNetView>();
-        go.AddComponent<VisEquipment>();
-        go.AddComponent<ZSyncAnimation>();
-        GameObject model = new("Visual");
-        model.transform.SetParent(go.transform, false);
-        model.AddComponent<Animator>();
-        model.AddComponent<CharacterAnimEvent>();
-        Player player = go.AddComponent<Player>();
-        go.SetActive(true);
-        return player;
-    }
-
     internal static void Drop(Player player)
     {
         Player.s_players.Remove(player);
@@ -44,7 +26,7 @@ public class ExtraStatsTests
     private static void Run(Action<Player> test, params ExtraStatEntry[] entries)
     {
         ExtraStatsConfig.AddRange(entries);
-        Player player = NewPlayer();
+        Player player = GameFixture.NewPlayer();
         try { test(player); }
         finally
         {
@@ -83,7 +65,7 @@ public class ExtraStatsTests
 
     private static void Blocking(Player p, Action<Player> test)
     {
-        Player foe = NewPlayer();
+        Player foe = GameFixture.NewPlayer();
         try
         {
             foe.transform.position = new Vector3(0f, 0f, 2f);

@@ -52,6 +52,28 @@ public sealed class GameFixture : IDisposable
         return go;
     }
 
+    /// <summary>
+    /// A player as the game makes one: body, view, equipment, animation sync, and a model with its
+    /// animator; with <paramref name="remoteOf"/>, a copy of that player's network object.
+    /// </summary>
+    public static Player NewPlayer(RuntimeAnimatorController? controller = null, ZDO? remoteOf = null)
+    {
+        GameObject go = new("TestPlayer");
+        go.SetActive(false);
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<ZNetView>();
+        go.AddComponent<ZSyncAnimation>();
+        go.AddComponent<VisEquipment>();
+        Player player = go.AddComponent<Player>();
+        GameObject model = new("Visual");
+        model.transform.SetParent(go.transform, false);
+        model.AddComponent<Animator>().runtimeAnimatorController = controller;
+        model.AddComponent<CharacterAnimEvent>();
+        ZNetView.s_useZDO = remoteOf;
+        go.SetActive(true);
+        return player;
+    }
+
     private static GameObject Station(string name)
     {
         GameObject go = new(name);

@@ -31,19 +31,7 @@ internal sealed class Rig : IDisposable
 
 	public Player NewPlayer(ZDO remoteOf = null)
 	{
-		GameObject go = new("TestPlayer");
-		go.SetActive(false);
-		go.AddComponent<Rigidbody>();
-		go.AddComponent<ZNetView>();
-		go.AddComponent<ZSyncAnimation>();
-		go.AddComponent<VisEquipment>();
-		Player player = go.AddComponent<Player>();
-		GameObject model = new("Visual");
-		model.transform.SetParent(go.transform, false);
-		model.AddComponent<Animator>().runtimeAnimatorController = Controller;
-		model.AddComponent<CharacterAnimEvent>();
-		ZNetView.s_useZDO = remoteOf;
-		go.SetActive(true);
+		Player player = GameFixture.NewPlayer(Controller, remoteOf);
 		m_players.Add(player);
 		return player;
 	}

@@ -154,13 +154,7 @@ public class WarriorTechniqueTests
 
         public Scene()
         {
-            GameObject go = new("TechniquePlayer");
-            go.SetActive(false);
-            go.AddComponent<Rigidbody>();
-            go.AddComponent<ZNetView>();
-            go.AddComponent<VisEquipment>();
-            Player = go.AddComponent<Player>();
-            go.SetActive(true);
+            Player = GameFixture.NewPlayer();
             Player.m_localPlayer = Player;
             Player.GetSEMan().AddStatusEffect(Bundle.LoadAsset<StatusEffect>("SE_CrusaderArmor_DO"));
         }
