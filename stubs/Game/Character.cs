@@ -39,7 +39,6 @@ public class Character : MonoBehaviour
     public bool IsDead() => m_dead;
     public float GetHealth() => m_health;
     public float GetStamina() => m_stamina;
-    public float GetEitr() => m_eitr;
     public Vector3 GetLookDir() => m_lookDir;
     public void SetLookDir(Vector3 dir) => m_lookDir = dir.normalized;
     public Quaternion GetLookYaw() => Quaternion.Euler(0f, Mathf.Atan2(m_lookDir.x, m_lookDir.z) * Mathf.Rad2Deg, 0f);
@@ -197,7 +196,6 @@ public class Player : Humanoid
 {
     public static Player m_localPlayer;
     public static readonly List<Player> s_players = new();
-    public static readonly List<Food> s_noFood = new();
 
     public readonly List<Food> m_foods = new();
     public float m_baseHP = 25f;

@@ -9,11 +9,9 @@ public class Attack
 
     public AttackType m_attackType;
     public string m_attackAnimation = "";
-    public int m_attackChainLevels;
     public float m_attackHeight = 1f;
     public float m_attackRange = 1.5f;
     public float m_attackOffset;
-    public float m_attackStamina;
     public EffectList m_triggerEffect = new();
     public EffectList m_hitEffect = new();
     /// <summary>How long after the start a chained attack may follow.</summary>
@@ -105,9 +103,6 @@ public class HitData
     public DamageTypes m_damage;
     public float m_pushForce;
     public float m_blockPower;
-    public Skills.SkillType m_skill;
-    public Vector3 m_point;
-    public Vector3 m_dir;
     public ZDOID m_attacker;
     private Character m_attackerCharacter;
 
@@ -192,8 +187,6 @@ public class EffectList
 
     /// <summary>Every prefab made, in order; a test reads it.</summary>
     public static readonly List<GameObject> s_created = new();
-
-    public bool HasEffects() => m_effectPrefabs.Length > 0;
 
     public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, ZDOID targetZdo = default)
     {

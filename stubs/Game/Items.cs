@@ -30,7 +30,6 @@ public class ItemDrop : MonoBehaviour
             public string m_name = "";
             public string m_description = "";
             public ItemType m_itemType = ItemType.Misc;
-            public Sprite[] m_icons = new Sprite[0];
             public float m_weight = 1f;
             public int m_maxQuality = 1;
             public float m_maxDurability = 100f;
@@ -46,7 +45,6 @@ public class ItemDrop : MonoBehaviour
             public float m_backstabBonus;
             public float m_eitrRegenModifier;
             public float m_fallDamageModifier;
-            public float m_movementModifier;
             public HitData.DamageTypes m_damages;
             public Skills.SkillType m_skillType = Skills.SkillType.Swords;
             public Attack m_attack = new();
@@ -63,12 +61,10 @@ public class ItemDrop : MonoBehaviour
         public GameObject m_dropPrefab;
         public int m_stack = 1;
         public int m_quality = 1;
-        public int m_variant;
         public float m_durability = 100f;
         public bool m_equipped;
 
         public bool IsWeapon() => m_shared.m_itemType is ItemType.OneHandedWeapon or ItemType.TwoHandedWeapon or ItemType.TwoHandedWeaponLeft or ItemType.Bow or ItemType.Torch;
-        public bool IsEquipable() => m_shared.m_itemType is not (ItemType.None or ItemType.Material or ItemType.Consumable or ItemType.Trophy or ItemType.Misc);
         public float GetArmor(int quality, float worldLevel) => m_shared.m_armor + Mathf.Max(0, quality - 1) * m_shared.m_armorPerLevel;
 
         public string GetTooltip(int stackOverride = -1) => GetTooltip(this, m_quality, false, 0f, stackOverride);
@@ -113,9 +109,7 @@ public class Inventory
 {
     internal readonly List<ItemDrop.ItemData> m_inventory = new();
 
-    public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public List<ItemDrop.ItemData> GetEquippedItems() => m_inventory.Where(i => i.m_equipped).ToList();
-    public void AddItem(ItemDrop.ItemData item) => m_inventory.Add(item);
 }
 
 public class Recipe : ScriptableObject
@@ -165,5 +159,4 @@ public class ObjectDB : MonoBehaviour
     public GameObject GetItemPrefab(string name) => GetItemPrefab(name.GetStableHashCode());
     public GameObject GetItemPrefab(int hash) => m_itemByHash.TryGetValue(hash, out GameObject item) ? item : null;
     public StatusEffect GetStatusEffect(int nameHash) => m_StatusEffects.FirstOrDefault(se => se != null && se.NameHash() == nameHash);
-    public Recipe GetRecipe(ItemDrop.ItemData item) => m_recipes.FirstOrDefault(r => r.m_item != null && r.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name);
 }

@@ -24,7 +24,6 @@ public class ZNet : MonoBehaviour
 
     public bool IsServer() => m_isServer;
     public static ConnectionStatus GetConnectionStatus() => m_connectionStatus;
-    public static void SetConnectionStatus(ConnectionStatus status) => m_connectionStatus = status;
 
     public List<ZNetPeer> GetPeers() => m_peers;
     public ZNetPeer GetPeer(ZRpc rpc) => m_peers.FirstOrDefault(p => p.m_rpc == rpc);
@@ -140,11 +139,7 @@ public class ZPackage
     internal ZPackage(ZPackage other) { m_values = new List<object>(other.m_values); }
 
     public void Write(string value) => m_values.Add(value);
-    public void Write(int value) => m_values.Add(value);
-    public void Write(long value) => m_values.Add(value);
     public string ReadString() => (string)m_values[m_read++];
-    public int ReadInt() => (int)m_values[m_read++];
-    public long ReadLong() => (long)m_values[m_read++];
 }
 
 public struct ZDOID : IEquatable<ZDOID>
@@ -153,7 +148,6 @@ public struct ZDOID : IEquatable<ZDOID>
     public ZDOID(long userID, uint id) { UserID = userID; ID = id; }
     public long UserID { get; }
     public uint ID { get; }
-    public bool IsNone() => UserID == 0 && ID == 0;
     public bool Equals(ZDOID other) => UserID == other.UserID && ID == other.ID;
     public override bool Equals(object obj) => obj is ZDOID other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(UserID, ID);
@@ -191,17 +185,14 @@ public class ZDO
 
     public long GetOwner() => m_owner;
     public bool IsOwner() => m_owner == ZDOMan.GetSessionID();
-    public bool HasOwner() => m_owner != 0;
     public void SetOwner(long uid) => m_owner = uid;
 
     public void Set(string name, string value) => m_values[name.GetStableHashCode()] = value;
     public void Set(string name, int value) => m_values[name.GetStableHashCode()] = value;
     public void Set(int hash, int value) => m_values[hash] = value;
-    public void Set(string name, float value) => m_values[name.GetStableHashCode()] = value;
     public string GetString(string name, string defaultValue = "") => m_values.TryGetValue(name.GetStableHashCode(), out object v) && v is string s ? s : defaultValue;
     public int GetInt(string name, int defaultValue = 0) => GetInt(name.GetStableHashCode(), defaultValue);
     public int GetInt(int hash, int defaultValue = 0) => m_values.TryGetValue(hash, out object v) && v is int i ? i : defaultValue;
-    public float GetFloat(string name, float defaultValue = 0f) => m_values.TryGetValue(name.GetStableHashCode(), out object v) && v is float f ? f : defaultValue;
 }
 
 public class ZNetView : MonoBehaviour

@@ -8,7 +8,6 @@ public class StatusEffect : ScriptableObject
 {
     public string m_name = "";
     public string m_tooltip = "";
-    public Sprite m_icon;
     public float m_ttl;
     public Character m_character;
     protected float m_time;
@@ -39,8 +38,6 @@ public class SE_Stats : StatusEffect
     public float m_skillLevelModifier;
     public Skills.SkillType m_skillLevel2;
     public float m_skillLevelModifier2;
-    public Skills.SkillType m_modifyAttackSkill;
-    public float m_damageModifier = 1f;
     public HitData.DamageTypes m_percentigeDamageModifiers;
 
     public override void ModifySkillLevel(Skills.SkillType skill, ref float level)

@@ -26,17 +26,13 @@ public class VisEquipment : MonoBehaviour
 {
     public Transform m_leftHand;
     public Transform m_rightHand;
-    public Transform m_backShield;
     public Transform m_backMelee;
-    public Transform m_backTwohandedMelee;
     public GameObject m_visual;
     public bool m_isPlayer;
     public bool m_isArmorStand;
 
     public GameObject m_rightItemInstance;
-    public GameObject m_leftItemInstance;
     public GameObject m_rightBackItemInstance;
-    public GameObject m_leftBackItemInstance;
 
     private string m_rightItem = "";
     private string m_rightBackItem = "";

@@ -66,7 +66,6 @@ public class Piece : MonoBehaviour
     {
         public ItemDrop m_resItem;
         public int m_amount = 1;
-        public int m_extraAmountOnlyOneIngredient;
         public int m_amountPerLevel = 1;
         public bool m_recover = true;
     }
@@ -96,7 +95,6 @@ public class Trader : MonoBehaviour
     {
         public ItemDrop m_prefab;
         public int m_stack = 1;
-        public int m_price = 100;
         public string m_requiredGlobalKey = "";
     }
 
@@ -145,7 +143,6 @@ public class Localization
     private string m_language = "English";
 
     public string GetSelectedLanguage() => m_language;
-    public void SetLanguage(string language) => m_language = language;
     public void AddWord(string key, string value) => m_translations[key] = value;
 
     /// <summary>Replaces each $token the table knows; unknown tokens stay.</summary>

@@ -33,7 +33,6 @@ namespace ServerSync
         public string DisplayName;
         public string CurrentVersion;
         public string MinimumRequiredVersion;
-        public bool ModRequired;
 
         private readonly Dictionary<ConfigEntryBase, OwnConfigEntryBase> allConfigs = new();
         private OwnConfigEntryBase lockedConfig;
@@ -46,9 +45,6 @@ namespace ServerSync
 
         public IEnumerable<OwnConfigEntryBase> AllConfigs => allConfigs.Values;
         public OwnConfigEntryBase LockingConfig => lockedConfig;
-
-        /// <summary>True while the locking entry is on (a toggle or enum whose value is non-zero).</summary>
-        public bool IsLocked => lockedConfig != null && Convert.ToInt32(lockedConfig.BaseConfig.BoxedValue) != 0;
 
         public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> configEntry)
         {

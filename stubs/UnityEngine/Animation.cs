@@ -13,17 +13,12 @@ namespace UnityEngine
     {
         public float time;
         public string functionName = "";
-        public string stringParameter = "";
-        public int intParameter;
-        public float floatParameter;
     }
 
     public class AnimationClip : Object
     {
         public float length { get; set; } = 1f;
-        public float frameRate { get; set; } = 30f;
         public AnimationEvent[] events { get; set; } = Array.Empty<AnimationEvent>();
-        public void AddEvent(AnimationEvent evt) => events = events.Append(evt).OrderBy(e => e.time).ToArray();
     }
 
     public class RuntimeAnimatorController : Object
@@ -55,7 +50,6 @@ namespace UnityEngine
         private IEnumerable<AnimationClip> OriginalClips => m_controller?.Base.m_clips ?? Enumerable.Empty<AnimationClip>();
 
         public override AnimationClip[] animationClips => OriginalClips.Select(Resolve).ToArray();
-        public int overridesCount => OriginalClips.Count();
 
         internal override AnimationClip Resolve(AnimationClip clip)
         {
@@ -97,9 +91,6 @@ namespace UnityEngine
     {
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
-        public int fullPathHash { get; internal set; }
-        public int shortNameHash { get; internal set; }
-        public bool IsName(string name) => Animator.StringToHash(name) == shortNameHash;
     }
 
     public class Animator : Behaviour
@@ -112,9 +103,6 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public int layerCount => runtimeAnimatorController == null ? 0 : 1;
         public Quaternion bodyRotation { get; set; } = Quaternion.identity;
-        public bool applyRootMotion { get; set; }
-
-        public static int StringToHash(string name) => name.GetHashCode();
 
         /// <summary>Set now, taken on the next Update.</summary>
         public void SetTrigger(string name) => m_trigger = name;
@@ -142,7 +130,7 @@ namespace UnityEngine
         {
             AnimationClip clip = CurrentClip;
             if (clip == null || layerIndex != 0) return default;
-            return new AnimatorStateInfo { normalizedTime = clip.length > 0 ? m_time / clip.length : 1f, length = clip.length, shortNameHash = StringToHash(m_playing.name), fullPathHash = StringToHash(m_playing.name) };
+            return new AnimatorStateInfo { normalizedTime = clip.length > 0 ? m_time / clip.length : 1f, length = clip.length };
         }
 
         /// <summary>Takes a set trigger, moves the clip on by dt times the speed and sends the events passed on the way; at its end the clip stops.</summary>

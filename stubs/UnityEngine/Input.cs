@@ -25,7 +25,6 @@ namespace UnityEngine
 
         /// <summary>The key goes down this frame and stays held until released.</summary>
         public static void Press(KeyCode key) { s_held.Add(key); s_down.Add(key); }
-        public static void Release(KeyCode key) => s_held.Remove(key);
         public static void NextFrame() => s_down.Clear();
         public static void ReleaseAll() { s_held.Clear(); s_down.Clear(); }
     }
@@ -59,8 +58,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new(1, 1, 1);
-        public static Color black => new(0, 0, 0);
-        public static Color clear => new(0, 0, 0, 0);
     }
 
     public struct Rect

@@ -11,7 +11,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
     }
 
     public class BoxCollider : Collider
@@ -24,9 +23,6 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public bool isKinematic { get; set; }
-        public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rotation) => transform.rotation = rotation;
     }
 
     public class AssetBundle : Object
@@ -71,8 +67,6 @@ namespace UnityEngine
         public T LoadAsset<T>(string name) where T : Object => m_assets.TryGetValue(name, out Object o) ? o as T : null;
         public Object LoadAsset(string name, Type type) => m_assets.TryGetValue(name, out Object o) && type.IsInstanceOfType(o) ? o : null;
         public T[] LoadAllAssets<T>() where T : Object => m_assets.Values.OfType<T>().ToArray();
-        public string[] GetAllAssetNames() => m_assets.Keys.ToArray();
         public bool Contains(string name) => m_assets.ContainsKey(name);
-        public void Unload(bool unloadAllLoadedObjects) { }
     }
 }

@@ -7,7 +7,6 @@ namespace TMPro
         public float fontSize { get; set; } = 36f;
         public float fontSizeMin { get; set; } = 18f;
         public float fontSizeMax { get; set; } = 72f;
-        public bool enableAutoSizing { get; set; }
     }
 
     public class TextMeshProUGUI : TMP_Text
