@@ -60,8 +60,9 @@ namespace UnityEngine
             return asset;
         }
 
+        // The stand-ins' own assembly: another load context of the game holds its own copy.
         private static Type FindType(string name) =>
-            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name) ?? a.GetType("UnityEngine." + name)).FirstOrDefault(t => t != null)
+            typeof(AssetBundle).Assembly.GetType(name) ?? typeof(AssetBundle).Assembly.GetType("UnityEngine." + name)
             ?? throw new InvalidDataException("Unknown asset kind " + name);
 
         public T LoadAsset<T>(string name) where T : Object => m_assets.TryGetValue(name, out Object o) ? o as T : null;

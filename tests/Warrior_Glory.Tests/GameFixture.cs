@@ -27,8 +27,18 @@ public sealed class GameFixture : IDisposable
     public readonly GameObject Main;
     public readonly PieceTable HammerTable;
 
-    public GameFixture()
+    public GameFixture() : this(null)
     {
+    }
+
+    /// <summary>The game with the plug-in's config file holding <paramref name="cfg"/> before the start.</summary>
+    internal GameFixture(string? cfg)
+    {
+        if (cfg != null)
+        {
+            Directory.CreateDirectory(ConfigPath);
+            File.WriteAllText(CfgPath, cfg);
+        }
         Plugin = Chainloader.LoadPlugin<Warrior_GloryPlugin>(ConfigPath);
         GameObject hammer = Vanilla("Hammer");
         HammerTable = new GameObject("_HammerPieceTable").AddComponent<PieceTable>();
