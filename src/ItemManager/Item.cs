@@ -82,11 +82,16 @@ public class Item
 			foreach (CraftingStationConfig station in item.Crafting.Stations)
 			{
 				string stationName = station.Table == CraftingTable.Workbench ? "piece_workbench" : station.custom!;
+				string recipeName = $"{item.Prefab.name}_Recipe_{stationName}";
+				CraftingStation? craftingStation = ZNetScene.instance?.GetPrefab(stationName)?.GetComponent<CraftingStation>();
+				// Without its station a recipe would be crafted anywhere by hand; a database copied
+				// from one that holds the content (CopyOtherDB) has its recipes already.
+				if (craftingStation == null || __instance.m_recipes.Any(r => r.name == recipeName)) continue;
 				Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
-				recipe.name = $"{item.Prefab.name}_Recipe_{stationName}";
+				recipe.name = recipeName;
 				recipe.m_item = item.Prefab.GetComponent<ItemDrop>();
 				recipe.m_amount = item.CraftAmount;
-				recipe.m_craftingStation = ZNetScene.instance?.GetPrefab(stationName)?.GetComponent<CraftingStation>();
+				recipe.m_craftingStation = craftingStation;
 				recipe.m_minStationLevel = station.level;
 				recipe.m_resources = item.GetRequirements(__instance);
 				__instance.m_recipes.Add(recipe);
@@ -94,27 +99,23 @@ public class Item
 		}
 	}
 
-	private Piece.Requirement[] GetRequirements(ObjectDB objectDB)
-	{
-		List<Piece.Requirement> requirements = RequiredItems.Requirements.Select(r => Resolve(objectDB, r, false)).ToList();
-		foreach (Requirement upgrade in RequiredUpgradeItems.Requirements)
-		{
-			Piece.Requirement resolved = Resolve(objectDB, upgrade, true);
-			Piece.Requirement? existing = requirements.FirstOrDefault(r => r.m_resItem == resolved.m_resItem && r.m_amountPerLevel == 0);
-			if (existing != null) existing.m_amountPerLevel = resolved.m_amountPerLevel;
-			else requirements.Add(resolved);
-		}
-		return requirements.ToArray();
-	}
+	/// <summary>
+	/// Requirements that name the same item after the resolver become one, with their amounts and
+	/// upgrade amounts added.
+	/// </summary>
+	private Piece.Requirement[] GetRequirements(ObjectDB objectDB) =>
+		RequiredItems.Requirements.Select(r => Resolve(r, false)).Concat(RequiredUpgradeItems.Requirements.Select(r => Resolve(r, true)))
+			.GroupBy(r => r.name)
+			.Select(g => new Piece.Requirement
+			{
+				m_resItem = objectDB.GetItemPrefab(g.Key)?.GetComponent<ItemDrop>(),
+				m_amount = g.Sum(r => r.amount),
+				m_amountPerLevel = g.Sum(r => r.amountPerLevel),
+			}).ToArray();
 
-	private static Piece.Requirement Resolve(ObjectDB objectDB, Requirement requirement, bool upgrade)
+	private static (string name, int amount, int amountPerLevel) Resolve(Requirement requirement, bool upgrade)
 	{
 		(string name, int amount) = RequirementResolver?.Invoke(requirement.itemName, requirement.amount) ?? (requirement.itemName, requirement.amount);
-		return new Piece.Requirement
-		{
-			m_resItem = objectDB.GetItemPrefab(name)?.GetComponent<ItemDrop>(),
-			m_amount = upgrade ? 0 : amount,
-			m_amountPerLevel = upgrade ? amount : 0,
-		};
+		return (name, upgrade ? 0 : amount, upgrade ? amount : 0);
 	}
 }

@@ -85,11 +85,10 @@ public class BuildPiece
 		foreach (BuildPiece buildPiece in RegisteredPieces)
 		{
 			Piece piece = buildPiece.Prefab.GetComponent<Piece>();
-			piece.m_resources = buildPiece.RequiredItems.Requirements.Select(r =>
-			{
-				(string name, int amount) = RequirementResolver?.Invoke(r.itemName, r.amount) ?? (r.itemName, r.amount);
-				return new Piece.Requirement { m_resItem = __instance.GetItemPrefab(name)?.GetComponent<ItemDrop>(), m_amount = amount, m_recover = r.recover };
-			}).ToArray();
+			// Requirements that name the same item after the resolver become one, with their amounts added.
+			piece.m_resources = buildPiece.RequiredItems.Requirements.Select(Resolve).GroupBy(r => r.itemName)
+				.Select(g => new Piece.Requirement { m_resItem = __instance.GetItemPrefab(g.Key)?.GetComponent<ItemDrop>(), m_amount = g.Sum(r => r.amount), m_recover = g.First().recover })
+				.ToArray();
 			if (buildPiece.Category.Category == BuildPieceCategory.Custom && buildPiece.Category.custom != "")
 			{
 				piece.m_category = GetCategory(table, buildPiece.Category.custom);
@@ -102,6 +101,12 @@ public class BuildPiece
 			}
 			if (!table.m_pieces.Contains(buildPiece.Prefab)) table.m_pieces.Add(buildPiece.Prefab);
 		}
+	}
+
+	private static Requirement Resolve(Requirement requirement)
+	{
+		(string name, int amount) = RequirementResolver?.Invoke(requirement.itemName, requirement.amount) ?? (requirement.itemName, requirement.amount);
+		return new Requirement { itemName = name, amount = amount, recover = requirement.recover };
 	}
 
 	/// <summary>

@@ -57,9 +57,11 @@ public class ContentTests
         Assert.Equal("Bronze 8, DeerHide 2, LeatherScraps 3, FittingsBronze_DO 10", Resources(chest, false));
         Assert.Equal("Bronze 3, DeerHide 1", Resources(chest, true));
 
-        Recipe[] fittings = RecipesOf(db, "FittingsBronze_DO");
-        Assert.Equal(new[] { "FittingsBronze_DO_Recipe_WarriorForge_DO", "FittingsBronze_DO_Recipe_ArtisanWorkshop_DO" }, fittings.Select(r => r.name));
-        Assert.All(fittings, r => Assert.Equal(5, r.m_amount));
+        // The workshop's add-on is absent: the fittings keep their forge recipe only.
+        Recipe fittings = Assert.Single(RecipesOf(db, "FittingsBronze_DO"));
+        Assert.Equal(("WarriorForge_DO", 5), (fittings.m_craftingStation.name, fittings.m_amount));
+        // The game copying a database that holds the content adds no recipe twice.
+        Assert.Equal(db.m_recipes.Count, WithNewObjectDB((copy, _) => { copy.CopyOtherDB(db); return copy.m_recipes.Count; }));
         Recipe knives = Assert.Single(RecipesOf(db, "OffhandThrowingKnifeFlint_DO"));
         Assert.Equal((100, "piece_workbench"), (knives.m_amount, knives.m_craftingStation.name));
 
@@ -99,9 +101,16 @@ public class ContentTests
     {
         try
         {
+            // A material mapped onto one that the recipe lists already joins its line, upgrade amounts too.
             RecipeResourceFallback.UseCustomResources = false;
-            Assert.Equal("Bronze 8, DeerHide 2, LeatherScraps 3, Bronze 2",
-                WithNewObjectDB((db, _) => Resources(RecipesOf(db, "ArmorLegionaryChest_DO")[0], false)));
+            string off = WithNewObjectDB((db, table) =>
+            {
+                Recipe helmet = RecipesOf(db, "ArmorCrusaderHelmet_DO")[0];
+                Piece ext3 = table.m_pieces.Single(p => p.name == "WarriorForgeExt3_DO").GetComponent<Piece>();
+                return $"{Resources(RecipesOf(db, "ArmorLegionaryChest_DO")[0], false)} | {Resources(helmet, false)} / {Resources(helmet, true)} | " +
+                       string.Join(", ", ext3.m_resources.Select(r => $"{r.m_resItem.name} {r.m_amount}"));
+            });
+            Assert.Equal("Bronze 10, DeerHide 2, LeatherScraps 3 | Iron 24, TrollHide 2 / Iron 6 | Wood 10, Silver 10", off);
 
             RecipeResourceFallback.UseCustomResources = true;
             Chainloader.PluginInfos["Solrirex.Hunter_Legacy"] = new PluginInfo();
