@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
@@ -155,6 +156,37 @@ public class ContentTests
             Entry("Enable Legionary Set").Value = Warrior_GloryPlugin.Toggle.On;
             Entry("Enable Warrior Forge").Value = Warrior_GloryPlugin.Toggle.On;
         }
+    }
+
+    [Fact]
+    public void GeneratedConfigs_GiveThePiecesEntriesWhoseEditsReachTheHammer()
+    {
+        string cfg = File.ReadAllText(_game.CfgPath);
+        Assert.DoesNotContain("[WarriorForge", cfg);
+        Assert.Equal("[WarriorForgeExt1_DO] [WarriorForgeExt2_DO] [WarriorForgeExt3_DO] [WarriorForge_DO] | Stone 5 False | forge",
+            new OtherProcess().Call(typeof(ContentTests), nameof(StartWithGeneratedConfigs), cfg.Replace("Enable Generated Configs = Off", "Enable Generated Configs = On")));
+    }
+
+    /// <summary>
+    /// Another game process starting with <paramref name="cfg"/>: the pieces' sections in its file, then
+    /// WarriorForgeExt2_DO on the hammer after its section is edited (a malformed cost, an unknown item)
+    /// and the object database starts again.
+    /// </summary>
+    private static string StartWithGeneratedConfigs(string cfg)
+    {
+        using GameFixture game = new(cfg);
+        string text = File.ReadAllText(game.CfgPath);
+        string sections = string.Join(" ", text.Split(Environment.NewLine).Where(l => l.StartsWith("[WarriorForge")));
+        int start = text.IndexOf("[WarriorForgeExt2_DO]"), end = text.IndexOf(Environment.NewLine + "[", start);
+        game.SaveCfg(text[..start] + text[start..end]
+            .Replace("RequiredItems = RoundLog:15:True,Iron:8:True,IronNails:20:True", "RequiredItems = Stone:5:False,Iron:x:True,Nothing:1:True")
+            .Replace("Crafting = ", "Crafting = forge") + text[end..]);
+        game.Plugin.Config.Reload();
+        return WithNewObjectDB((_, table) =>
+        {
+            Piece piece = table.m_pieces.Single(p => p.name == "WarriorForgeExt2_DO").GetComponent<Piece>();
+            return $"{sections} | {string.Join(", ", piece.m_resources.Select(r => $"{r.m_resItem.name} {r.m_amount} {r.m_recover}"))} | {piece.m_craftingStation.name}";
+        });
     }
 
     [Fact]
