@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using BepInEx.Logging;
 using UnityEngine;
 
 namespace BepInEx.Configuration
@@ -73,7 +74,13 @@ namespace BepInEx.Configuration
         public abstract object BoxedValue { get; set; }
 
         public string GetSerializedValue() => TomlTypeConverter.ConvertToString(BoxedValue, SettingType);
-        public void SetSerializedValue(string value) => BoxedValue = TomlTypeConverter.ConvertToValue(value, SettingType);
+
+        /// <summary>A value that can't be read is logged and left as it was.</summary>
+        public void SetSerializedValue(string value)
+        {
+            try { BoxedValue = TomlTypeConverter.ConvertToValue(value, SettingType); }
+            catch (Exception e) { ConfigFile.s_log.LogWarning($"Config value of \"{Definition.Section}.{Definition.Key}\" could not be read and is ignored: {e.Message}"); }
+        }
 
         protected object ClampValue(object value) => Description.AcceptableValues?.Clamp(value) ?? value;
         protected void OnSettingChanged(object sender) => ConfigFile.OnSettingChanged(sender, this);
@@ -126,6 +133,7 @@ namespace BepInEx.Configuration
     {
         private readonly Dictionary<(string, string), ConfigEntryBase> _entries = new();
         private readonly Dictionary<(string, string), string> _orphans = new();
+        internal static readonly ManualLogSource s_log = BepInEx.Logging.Logger.CreateLogSource("BepInEx");
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
@@ -154,28 +162,26 @@ namespace BepInEx.Configuration
 
         private bool m_reloading;
 
-        /// <summary>Reads the file again; a malformed line throws and leaves the values as they were.</summary>
+        /// <summary>Reads the file again; a line that is not "key = value" is skipped.</summary>
         public void Reload()
         {
-            var values = new Dictionary<(string, string), string>();
             string section = "";
-            foreach (string raw in File.ReadAllLines(ConfigFilePath))
-            {
-                string line = raw.Trim();
-                if (line.Length == 0 || line.StartsWith("#")) continue;
-                if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2); continue; }
-                int eq = line.IndexOf('=');
-                if (eq <= 0) throw new InvalidDataException("Malformed config line: " + raw);
-                values[(section, line.Substring(0, eq).Trim())] = line.Substring(eq + 1).Trim();
-            }
-            var parsed = new List<(ConfigEntryBase, object)>();
-            foreach (var pair in values)
-            {
-                if (_entries.TryGetValue(pair.Key, out ConfigEntryBase entry)) parsed.Add((entry, TomlTypeConverter.ConvertToValue(pair.Value, entry.SettingType)));
-                else _orphans[pair.Key] = pair.Value;
-            }
             m_reloading = true;
-            try { foreach ((ConfigEntryBase entry, object value) in parsed) entry.BoxedValue = value; }
+            try
+            {
+                foreach (string raw in File.ReadAllLines(ConfigFilePath))
+                {
+                    string line = raw.Trim();
+                    if (line.Length == 0 || line.StartsWith("#")) continue;
+                    if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2); continue; }
+                    int eq = line.IndexOf('=');
+                    if (eq <= 0) continue;
+                    (string, string) key = (section, line.Substring(0, eq).Trim());
+                    string value = line.Substring(eq + 1).Trim();
+                    if (_entries.TryGetValue(key, out ConfigEntryBase entry)) entry.SetSerializedValue(value);
+                    else _orphans[key] = value;
+                }
+            }
             finally { m_reloading = false; }
         }
 
@@ -259,8 +265,16 @@ namespace BepInEx.Configuration
 
         internal static KeyboardShortcut Deserialize(string text)
         {
-            KeyCode[] keys = text.Split('+', StringSplitOptions.RemoveEmptyEntries).Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k.Trim(), true)).ToArray();
-            return keys.Length == 0 ? Empty : new KeyboardShortcut(keys[0], keys.Skip(1).ToArray());
+            try
+            {
+                KeyCode[] keys = text.Split('+', StringSplitOptions.RemoveEmptyEntries).Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k.Trim(), true)).ToArray();
+                return keys.Length == 0 ? Empty : new KeyboardShortcut(keys[0], keys.Skip(1).ToArray());
+            }
+            catch (ArgumentException e)
+            {
+                ConfigFile.s_log.LogWarning("Keyboard shortcut could not be read and is empty: " + e.Message);
+                return Empty;
+            }
         }
     }
 }

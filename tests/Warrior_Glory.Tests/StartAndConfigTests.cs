@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using HarmonyLib;
 using ServerSync;
 using Xunit;
@@ -53,9 +52,10 @@ public class StartAndConfigTests
     }
 
     [Fact]
-    public void Config_EditingTheFileReloadsTheValues_AndAMalformedFileKeepsThem()
+    public void Config_EditingTheFileReloadsTheValues_ABadValueIsIgnoredAndTheRestApplied()
     {
         var entry = (ConfigEntry<int>)_game.Plugin.Config.Entries.Single(e => e.Definition.Key == "Suppression Base Max Progress");
+        ConfigEntryBase resources = _game.Plugin.Config.Entries.Single(e => e.Definition.Key == "Use Custom Resources");
         int fired = 0;
         void OnChanged() => fired++;
         WarriorTechniqueSystemConfigs.DefinitionsChanged += OnChanged;
@@ -64,24 +64,12 @@ public class StartAndConfigTests
         GC.WaitForPendingFinalizers();
         try
         {
-            _game.SaveCfg(File.ReadAllText(_game.CfgPath).Replace("Suppression Base Max Progress = 12", "Suppression Base Max Progress = 20"));
+            // One save: a value that can't be read, a line that is not an entry, and an edit.
+            _game.SaveCfg("this line is not an entry\n" + File.ReadAllText(_game.CfgPath)
+                .Replace("Use Custom Resources = On", "Use Custom Resources = Of")
+                .Replace("Suppression Base Max Progress = 12", "Suppression Base Max Progress = 20"));
             Assert.True(GameFixture.Frames(() => entry.Value == 20 && fired > 0));
-
-            var errors = new System.Collections.Generic.List<string>();
-            void OnLog(object? s, LogEventArgs e) { if (e.Level == LogLevel.Error) errors.Add(e.Data.ToString()!); }
-            Warrior_GloryPlugin.Warrior_GloryLogger.LogEvent += OnLog;
-            try
-            {
-                _game.SaveCfg(File.ReadAllText(_game.CfgPath).Replace("Suppression Base Max Progress = 20", "Suppression Base Max Progress = 7") + "\nthis line is not an entry\n");
-                Assert.True(GameFixture.Frames(() => errors.Count >= 2));
-                Assert.Contains("There was an issue loading your Solrirex.Warrior_Glory.cfg", errors);
-                Assert.Contains("Please check your config entries for spelling and format!", errors);
-                Assert.Equal(20, entry.Value);
-            }
-            finally
-            {
-                Warrior_GloryPlugin.Warrior_GloryLogger.LogEvent -= OnLog;
-            }
+            Assert.Equal(Warrior_GloryPlugin.Toggle.On, resources.BoxedValue);
         }
         finally
         {
