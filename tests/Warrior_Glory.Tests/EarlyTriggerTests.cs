@@ -37,7 +37,7 @@ public class EarlyTriggerTests
 	}
 
 	[Fact]
-	public void Scythe_PlaysItsTriggerEffectEarly_AndSilencesTheRealOne()
+	public void ScytheAndHeavyClub_PlayTheirTriggerEffectsEarly_AndSilenceTheRealOnes()
 	{
 		using var rig = new Rig();
 		rig.Clip("scythe_heavy_chain_01_DO", 1f, 0.5f);
@@ -49,6 +49,16 @@ public class EarlyTriggerTests
 		Assert.True(inFixedUpdate);
 		float start = 0.5f - 0.18f * 0.85f;
 		Assert.InRange(time, start, start + Time.fixedDeltaTime * 0.85f);
+
+		// The heavy club advances its attack's own effect rather than the weapon's.
+		rig.Clip("club_heavy_chain_01_DO", 1f, 0.6f);
+		Player club = rig.Local("ClubHeavyIronDO");
+		ItemDrop.ItemData clubWeapon = Equip(club);
+		(clubWeapon.m_shared.m_attack.m_triggerEffect, clubWeapon.m_shared.m_triggerEffect) = (clubWeapon.m_shared.m_triggerEffect, new EffectList());
+		(time, inFixedUpdate) = Assert.Single(RunAttack(club, clubWeapon));
+		Assert.True(inFixedUpdate);
+		start = 0.6f - 0.40f * 0.95f;
+		Assert.InRange(time, start, start + Time.fixedDeltaTime * 0.95f);
 	}
 
 	[Fact]
