@@ -936,7 +936,7 @@ public static class ExtraStats
                 if (statusEffect.NameHash() != SEMan.s_statusEffectWet)
                     return true;
 
-                var ch = statusEffect.m_character;
+                var ch = AccessTools.FieldRefAccess<SEMan, Character>(__instance, "m_character");
                 if (ch != null && HasWetImmune(ch))
                 {
                     DLogWet($"Blocked Wet (AddStatusEffect by SE) due to WetImmune | variant={variant}");

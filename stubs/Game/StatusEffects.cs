@@ -125,8 +125,36 @@ public class Skills
         Ride = 110, All = 999
     }
 
-    private readonly Dictionary<SkillType, float> m_levels = new();
+    public class SkillDef
+    {
+        public SkillType m_skill;
+    }
 
-    public void SetSkillLevel(SkillType skill, float level) => m_levels[skill] = level;
-    public float GetSkillLevel(SkillType skill) => m_levels.TryGetValue(skill, out float level) ? level : 0f;
+    public class Skill
+    {
+        public SkillDef m_info;
+        public float m_level;
+    }
+
+    /// <summary>The game's definitions: one for each of its skill types.</summary>
+    public readonly List<SkillDef> m_skills = System.Enum.GetValues<SkillType>().Where(t => t is not (SkillType.None or SkillType.All)).Select(t => new SkillDef { m_skill = t }).ToList();
+    private readonly Dictionary<SkillType, Skill> m_skillData = new();
+
+    public SkillDef GetSkillDef(SkillType type) => m_skills.FirstOrDefault(d => d.m_skill == type);
+
+    /// <summary>The held skill of that type, made on first use; none for a type without a definition.</summary>
+    public Skill GetSkill(SkillType skillType)
+    {
+        if (m_skillData.TryGetValue(skillType, out Skill skill)) return skill;
+        SkillDef def = GetSkillDef(skillType);
+        return def == null ? null : m_skillData[skillType] = new Skill { m_info = def };
+    }
+
+    public void RaiseSkill(SkillType skillType, float factor = 1f)
+    {
+        Skill skill = GetSkill(skillType);
+        if (skill != null) skill.m_level += factor;
+    }
+
+    public float GetSkillLevel(SkillType skillType) => GetSkill(skillType)?.m_level ?? 0f;
 }

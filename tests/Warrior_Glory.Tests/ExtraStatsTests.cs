@@ -186,7 +186,6 @@ public class ExtraStatsTests
             seman.RemoveStatusEffect(SEMan.s_statusEffectWet);
             p.EquipItem(Item("ArmorCaptainChest_DO", Type.Chest));
             Assert.Null(seman.AddStatusEffect(SEMan.s_statusEffectWet));
-            wet.m_character = p;
             Assert.Null(seman.AddStatusEffect(wet));
             Assert.Empty(seman.GetStatusEffects());
         }), new ExtraStatEntry("ArmorCaptainChest_DO", ExtraStatType.WetImmune, 1f, ExtraSourceType.ItemDrop));
@@ -206,15 +205,19 @@ public class ExtraStatsTests
     }
 
     [Fact]
-    public void SkillBonus_TheClonedLegionaryEffectRaisesThrowingByTwo_OtherSkillsUntouched()
+    public void SkillBonus_APlayerHoldsAndRaisesThrowing_TheLegionaryEffectAddsTwoAndNamesIt()
     {
         Run(p =>
         {
             StatusEffect asset = ObjectDB.instance.m_StatusEffects.Single(s => s.name == "SE_LegionaryArmor_DO");
-            Assert.NotSame(asset, p.GetSEMan().AddStatusEffect(asset));
-            p.GetSkills().SetSkillLevel(Skills.SkillType.Swords, 5f);
-            Assert.Equal(2f, p.GetSkillLevel(CustomSkills.GetSkillType("Throwing")));
+            StatusEffect legionary = p.GetSEMan().AddStatusEffect(asset);
+            Assert.NotSame(asset, legionary);
+            Skills.SkillType throwing = CustomSkills.GetSkillType("Throwing");
+            p.GetSkills().RaiseSkill(throwing);
+            p.GetSkills().RaiseSkill(Skills.SkillType.Swords, 5f);
+            Assert.Equal(3f, p.GetSkillLevel(throwing));
             Assert.Equal(5f, p.GetSkillLevel(Skills.SkillType.Swords));
+            Assert.Contains("Throwing <color=orange>+2</color>\n", legionary.GetTooltipString());
         });
     }
 

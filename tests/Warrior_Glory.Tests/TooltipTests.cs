@@ -38,8 +38,7 @@ public class TooltipTests
         SE_Stats legionary = Legionary();
         legionary.m_ttl = 600f;
         legionary.m_percentigeDamageModifiers.m_slash = -0.1f;
-        string skill = L("$skill_" + CustomSkills.GetSkillType("Throwing").ToString().ToLower());
-        Assert.EndsWith($"{skill} <color=orange>+2</color>\n$inventory_slash: <color=orange>-10%</color>\n$se_ttl: <color=orange>600</color>\n", legionary.GetTooltipString());
+        Assert.EndsWith("Throwing <color=orange>+2</color>\n$inventory_slash: <color=orange>-10%</color>\n$se_ttl: <color=orange>600</color>\n", legionary.GetTooltipString());
     }
 
     [Fact]
@@ -55,6 +54,6 @@ public class TooltipTests
         SE_Stats legionary = Legionary();
         legionary.m_skillLevel = Skills.SkillType.Swords;
         legionary.m_skillLevelModifier = 1f;
-        Assert.Equal($"{L("$skill_swords")} <color=orange>+1</color>\n{L("$skill_" + CustomSkills.GetSkillType("Throwing").ToString().ToLower())} <color=orange>+2</color>\n", legionary.GetTooltipString());
+        Assert.Equal($"{L("$skill_swords")} <color=orange>+1</color>\nThrowing <color=orange>+2</color>\n", legionary.GetTooltipString());
     }
 }
