@@ -81,6 +81,7 @@ public class Humanoid : Character
     protected Attack m_previousAttack;
     protected Inventory m_inventory = new();
     protected VisEquipment m_visEquipment;
+    protected HashSet<StatusEffect> m_equipmentStatusEffects = new();
     public ItemDrop.ItemData m_rightItem;
     public ItemDrop.ItemData m_leftItem;
     public ItemDrop.ItemData m_chestItem;
@@ -113,23 +114,34 @@ public class Humanoid : Character
         m_currentAttack = null;
     }
 
-    /// <summary>Equipping sets the slot, marks the item and shows it on the body.</summary>
+    /// <summary>The slot an item of that type is worn in.</summary>
+    private ref ItemDrop.ItemData Slot(ItemDrop.ItemData.ItemType type)
+    {
+        switch (type)
+        {
+            case ItemDrop.ItemData.ItemType.Shield: return ref m_leftItem;
+            case ItemDrop.ItemData.ItemType.Chest: return ref m_chestItem;
+            case ItemDrop.ItemData.ItemType.Legs: return ref m_legItem;
+            case ItemDrop.ItemData.ItemType.Helmet: return ref m_helmetItem;
+            case ItemDrop.ItemData.ItemType.Shoulder: return ref m_shoulderItem;
+            case ItemDrop.ItemData.ItemType.Utility: return ref m_utilityItem;
+            case ItemDrop.ItemData.ItemType.Trinket: return ref m_trinketItem;
+            default: return ref m_rightItem;
+        }
+    }
+
+    /// <summary>Equipping unequips the slot's old item, sets the slot, marks the item, shows it on the body and updates the equipment effects.</summary>
     public bool EquipItem(ItemDrop.ItemData item)
     {
+        ref ItemDrop.ItemData slot = ref Slot(item.m_shared.m_itemType);
+        UnequipItem(slot);
+        slot = item;
         item.m_equipped = true;
         if (!m_inventory.m_inventory.Contains(item)) m_inventory.m_inventory.Add(item);
-        switch (item.m_shared.m_itemType)
-        {
-            case ItemDrop.ItemData.ItemType.Shield: m_leftItem = item; break;
-            case ItemDrop.ItemData.ItemType.Chest: m_chestItem = item; break;
-            case ItemDrop.ItemData.ItemType.Legs: m_legItem = item; break;
-            case ItemDrop.ItemData.ItemType.Helmet: m_helmetItem = item; break;
-            case ItemDrop.ItemData.ItemType.Shoulder: m_shoulderItem = item; break;
-            case ItemDrop.ItemData.ItemType.Utility: m_utilityItem = item; break;
-            case ItemDrop.ItemData.ItemType.Trinket: m_trinketItem = item; break;
-            default: m_rightItem = item; break;
-        }
-        if (m_visEquipment != null && ReferenceEquals(item, m_rightItem)) m_visEquipment.SetRightItem(item.m_dropPrefab ? item.m_dropPrefab.name : "");
+        string name = item.m_dropPrefab ? item.m_dropPrefab.name : "";
+        if (m_visEquipment != null && ReferenceEquals(item, m_rightItem)) m_visEquipment.SetRightItem(name, item.m_quality);
+        if (m_visEquipment != null && ReferenceEquals(item, m_leftItem)) m_visEquipment.SetLeftItem(name, item.m_variant, item.m_quality);
+        UpdateEquipmentStatusEffects();
         return true;
     }
 
@@ -138,13 +150,32 @@ public class Humanoid : Character
         if (item == null) return;
         item.m_equipped = false;
         if (ReferenceEquals(m_rightItem, item)) { m_rightItem = null; m_visEquipment?.SetRightItem(""); }
-        if (ReferenceEquals(m_leftItem, item)) m_leftItem = null;
+        if (ReferenceEquals(m_leftItem, item)) { m_leftItem = null; m_visEquipment?.SetLeftItem("", 0, 0); }
         if (ReferenceEquals(m_chestItem, item)) m_chestItem = null;
         if (ReferenceEquals(m_legItem, item)) m_legItem = null;
         if (ReferenceEquals(m_helmetItem, item)) m_helmetItem = null;
         if (ReferenceEquals(m_shoulderItem, item)) m_shoulderItem = null;
         if (ReferenceEquals(m_utilityItem, item)) m_utilityItem = null;
         if (ReferenceEquals(m_trinketItem, item)) m_trinketItem = null;
+        UpdateEquipmentStatusEffects();
+    }
+
+    /// <summary>
+    /// The equipment effects on the character: each worn item's equip effect, and its set effect while
+    /// the worn items of its set reach the set size.
+    /// </summary>
+    private void UpdateEquipmentStatusEffects()
+    {
+        List<ItemDrop.ItemData> worn = m_inventory.GetEquippedItems();
+        var effects = new HashSet<StatusEffect>();
+        foreach (ItemDrop.ItemData.SharedData shared in worn.Select(i => i.m_shared))
+        {
+            if (shared.m_equipStatusEffect != null) effects.Add(shared.m_equipStatusEffect);
+            if (shared.m_setStatusEffect != null && worn.Count(i => i.m_shared.m_setName == shared.m_setName) >= shared.m_setSize) effects.Add(shared.m_setStatusEffect);
+        }
+        foreach (StatusEffect old in m_equipmentStatusEffects.Except(effects)) m_seman.RemoveStatusEffect(old.NameHash(), true);
+        foreach (StatusEffect effect in effects.Except(m_equipmentStatusEffects)) m_seman.AddStatusEffect(effect);
+        m_equipmentStatusEffects = effects;
     }
 
     /// <summary>Starts the weapon's primary or secondary attack when none is running.</summary>

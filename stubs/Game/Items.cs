@@ -41,6 +41,7 @@ public class ItemDrop : MonoBehaviour
             public float m_blockStamina;
             public float m_deflectionForce;
             public float m_timedBlockBonus;
+            public float m_parryAdrenaline;
             public float m_attackForce;
             public float m_backstabBonus;
             public float m_eitrRegenModifier;
@@ -54,6 +55,7 @@ public class ItemDrop : MonoBehaviour
             public StatusEffect m_equipStatusEffect;
             public StatusEffect m_setStatusEffect;
             public string m_setName = "";
+            public int m_setSize;
             public PieceTable m_buildPieces;
         }
 
@@ -61,6 +63,7 @@ public class ItemDrop : MonoBehaviour
         public GameObject m_dropPrefab;
         public int m_stack = 1;
         public int m_quality = 1;
+        public int m_variant;
         public float m_durability = 100f;
         public bool m_equipped;
 
@@ -91,6 +94,7 @@ public class ItemDrop : MonoBehaviour
                 sb.AppendFormat("\n$item_blockarmor: <color=orange>{0}</color>", s.m_blockPower);
                 sb.AppendFormat("\n$item_blockforce: <color=orange>{0}</color>", s.m_deflectionForce);
                 if (s.m_timedBlockBonus > 1f) sb.AppendFormat("\n$item_parrybonus: <color=orange>{0}x</color>", s.m_timedBlockBonus);
+                sb.AppendFormat("\n$item_parryadrenaline: <color=orange>{0}</color>", s.m_parryAdrenaline);
             }
             if (s.m_attackForce > 0f) sb.AppendFormat("\n$item_knockback: <color=orange>{0}</color>", s.m_attackForce);
             if (s.m_backstabBonus > 1f) sb.AppendFormat("\n$item_backstab: <color=orange>{0}x</color>", s.m_backstabBonus);

@@ -27,15 +27,26 @@ public class VisEquipment : MonoBehaviour
     public Transform m_leftHand;
     public Transform m_rightHand;
     public Transform m_backMelee;
+    public Transform m_backShield;
     public GameObject m_visual;
     public bool m_isPlayer;
     public bool m_isArmorStand;
 
+    public GameObject m_leftItemInstance;
     public GameObject m_rightItemInstance;
+    public GameObject m_leftBackItemInstance;
     public GameObject m_rightBackItemInstance;
 
+    private string m_leftItem = "";
     private string m_rightItem = "";
+    private string m_leftBackItem = "";
     private string m_rightBackItem = "";
+    private int m_leftItemVariant;
+    private int m_leftBackItemVariant;
+    private int m_leftItemQuality;
+    private int m_rightItemQuality;
+    private int m_leftBackItemQuality;
+    private int m_rightBackItemQuality;
     private int m_currentRightItemHash;
     private int m_currentLeftItemHash;
     private int m_currentRightBackItemHash;
@@ -54,16 +65,24 @@ public class VisEquipment : MonoBehaviour
         m_isPlayer = GetComponent<Player>() != null;
     }
 
-    public void SetRightItem(string name) => m_rightItem = name ?? "";
-    public void SetRightBackItem(string name) => m_rightBackItem = name ?? "";
+    public void SetLeftItem(string name, int variant, int quality) => (m_leftItem, m_leftItemVariant, m_leftItemQuality) = (name ?? "", variant, quality);
+    public void SetRightItem(string name, int quality = 0) => (m_rightItem, m_rightItemQuality) = (name ?? "", quality);
+    public void SetLeftBackItem(string name, int variant, int quality) => (m_leftBackItem, m_leftBackItemVariant, m_leftBackItemQuality) = (name ?? "", variant, quality);
+    public void SetRightBackItem(string name, int quality = 0) => (m_rightBackItem, m_rightBackItemQuality) = (name ?? "", quality);
+
+    private static int Hash(string name) => string.IsNullOrEmpty(name) ? 0 : name.GetStableHashCode();
 
     /// <summary>The game's per-frame update: hashes of what the character holds reach the hand and back slots.</summary>
     public void UpdateEquipmentVisuals()
     {
-        int right = string.IsNullOrEmpty(m_rightItem) ? 0 : m_rightItem.GetStableHashCode();
-        int rightBack = string.IsNullOrEmpty(m_rightBackItem) ? 0 : m_rightBackItem.GetStableHashCode();
-        if (m_nview != null && m_nview.GetZDO() != null) m_nview.GetZDO().Set(ZDOVars.s_rightItem, right);
-        if (SetRightHandEquipped(right) | SetBackEquipped(0, rightBack, 0, 0, 0))
+        int left = Hash(m_leftItem), right = Hash(m_rightItem);
+        if (m_nview != null && m_nview.GetZDO() != null)
+        {
+            m_nview.GetZDO().Set(ZDOVars.s_leftItem, left);
+            m_nview.GetZDO().Set(ZDOVars.s_rightItem, right);
+        }
+        if (SetRightHandEquipped(right, m_rightItemQuality) | SetLeftHandEquipped(left, m_leftItemVariant, m_leftItemQuality) |
+            SetBackEquipped(Hash(m_leftBackItem), Hash(m_rightBackItem), m_leftBackItemVariant, m_leftBackItemQuality, m_rightBackItemQuality))
         {
             UpdateLodgroup();
             RefreshSnowLevel();
@@ -71,23 +90,40 @@ public class VisEquipment : MonoBehaviour
     }
 
     /// <summary>Replaces the right-hand copy when the held item changed; true when it did.</summary>
-    public bool SetRightHandEquipped(int hash)
+    public bool SetRightHandEquipped(int hash, int quality = 0)
     {
         if (m_currentRightItemHash == hash) return false;
         if (m_rightItemInstance != null) { Object.Destroy(m_rightItemInstance); m_rightItemInstance = null; }
         m_currentRightItemHash = hash;
+        m_currentRightItemQuality = quality;
         if (hash != 0) m_rightItemInstance = AttachItem(hash, 0, m_rightHand);
+        return true;
+    }
+
+    /// <summary>Replaces the left-hand copy when the held item or its variant changed; true when it did.</summary>
+    public bool SetLeftHandEquipped(int hash, int variant, int quality)
+    {
+        if (m_currentLeftItemHash == hash && m_currentLeftItemVariant == variant) return false;
+        if (m_leftItemInstance != null) { Object.Destroy(m_leftItemInstance); m_leftItemInstance = null; }
+        m_currentLeftItemHash = hash;
+        m_currentLeftItemVariant = variant;
+        m_currentLeftItemQuality = quality;
+        if (hash != 0) m_leftItemInstance = AttachItem(hash, variant, m_leftHand);
         return true;
     }
 
     public bool SetBackEquipped(int leftItem, int rightItem, int leftVariant, int leftQuality, int rightQuality)
     {
-        if (m_currentRightBackItemHash == rightItem && m_currentLeftBackItemHash == leftItem) return false;
+        if (m_currentRightBackItemHash == rightItem && m_currentLeftBackItemHash == leftItem && m_currentLeftBackItemVariant == leftVariant) return false;
         if (m_rightBackItemInstance != null) { Object.Destroy(m_rightBackItemInstance); m_rightBackItemInstance = null; }
+        if (m_leftBackItemInstance != null) { Object.Destroy(m_leftBackItemInstance); m_leftBackItemInstance = null; }
         m_currentRightBackItemHash = rightItem;
         m_currentLeftBackItemHash = leftItem;
+        m_currentLeftBackItemVariant = leftVariant;
+        m_currentLeftBackItemQuality = leftQuality;
         m_currentRightBackItemQuality = rightQuality;
         if (rightItem != 0) m_rightBackItemInstance = AttachBackItem(rightItem, m_backMelee);
+        if (leftItem != 0) m_leftBackItemInstance = AttachBackItem(leftItem, m_backShield);
         return true;
     }
 

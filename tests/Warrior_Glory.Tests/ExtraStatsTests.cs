@@ -42,7 +42,7 @@ public class ExtraStatsTests
     }
 
     [Fact]
-    public void MaxStats_TableItemsAddHealthAndStaminaOverTheFoods()
+    public void MaxStats_TableItemsAddHealthAndStaminaOverTheFoods_ASecondCapeReplacesTheFirst()
     {
         Run(p =>
         {
@@ -55,7 +55,7 @@ public class ExtraStatsTests
             p.EquipItem(Item("ArmorLegionaryBelt_DO", Type.Utility));
             Assert.Equal(stamina + 15f, Food(p).stamina);
             p.EquipItem(Item("ArmorNocturneBladeCape_DO"));
-            Assert.Equal((hp + 30f, stamina + 35f), (Food(p).hp, Food(p).stamina));
+            Assert.Equal((hp, stamina + 35f), (Food(p).hp, Food(p).stamina));
         });
     }
 
@@ -85,7 +85,6 @@ public class ExtraStatsTests
             p.EquipItem(cape);
             Assert.True(Block(p, foe));
             Assert.Equal((stamina + 5f, health), Stats(p));
-            p.UnequipItem(cape);
             p.EquipItem(Item("ArmorCharredWarlordCape_DO"));
             Assert.True(Block(p, foe));
             Assert.Equal((stamina + 5f, health + 3f), Stats(p));
@@ -122,9 +121,9 @@ public class ExtraStatsTests
         return p.GetCurrentAttack().CanStartChainAttack();
     }
 
-    private static void Attacking(Player p, params string[] items)
+    private static void Attacking(Player p, params ItemDrop.ItemData[] items)
     {
-        foreach (string item in items) p.EquipItem(Item(item, Type.Chest));
+        foreach (ItemDrop.ItemData item in items) p.EquipItem(item);
         p.EquipItem(new ItemDrop.ItemData { m_shared = { m_itemType = Type.OneHandedWeapon, m_attack = { m_chainTime = 0.12f } } });
     }
 
@@ -133,7 +132,7 @@ public class ExtraStatsTests
     {
         Run(p =>
         {
-            Attacking(p, "ArmorCaptainChest_DO");
+            Attacking(p, Item("ArmorCaptainChest_DO", Type.Chest));
             Animator animator = p.GetComponentInChildren<Animator>();
             Assert.True(StartAndStep(p));
             Assert.Equal(1.5f, animator.speed);
@@ -155,7 +154,7 @@ public class ExtraStatsTests
         var legs = new ExtraStatEntry("ArmorCaptainLegs_DO", ExtraStatType.AttackSpeed, 15f, ExtraSourceType.ItemDrop);
         Run(p =>
         {
-            Attacking(p, "ArmorCaptainChest_DO", "ArmorCaptainLegs_DO");
+            Attacking(p, Item("ArmorCaptainChest_DO", Type.Chest), Item("ArmorCaptainLegs_DO", Type.Legs));
             Animator animator = p.GetComponentInChildren<Animator>();
             Assert.True(StartAndStep(p));
             Assert.Equal(1.25f, animator.speed);

@@ -19,7 +19,7 @@ public class TooltipTests
         (SE_Stats)ObjectDB.instance.m_StatusEffects.Single(s => s.name == "SE_LegionaryArmor_DO").Clone();
 
     [Fact]
-    public void Tooltips_ExtraLinesBeforeTheEffect_LabelOnTop_ThrowingBlockLinesHidden_SkillLineInTheEffect()
+    public void Tooltips_ExtraLinesBeforeTheEffect_LabelOnTop_ThrowingBlockAndParryLinesHidden_SkillLineInTheEffect()
     {
         ItemDrop.ItemData cape = Item("ArmorCharredWarlordCape_DO");
         cape.m_shared.m_equipStatusEffect = ScriptableObject.CreateInstance<SE_Stats>();
@@ -33,6 +33,7 @@ public class TooltipTests
         Assert.StartsWith($"<align=center><color=#78D6C8>[ {L("$offhand_DO")} ]</color></align>\n", tip);
         Assert.Contains("\n$item_value: ", tip);
         Assert.DoesNotContain("$item_block", tip);
+        Assert.DoesNotContain("$item_parryadrenaline", tip);
         Assert.DoesNotContain("$item_weight", tip);
 
         SE_Stats legionary = Legionary();

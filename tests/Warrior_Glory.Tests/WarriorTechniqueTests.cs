@@ -151,12 +151,20 @@ public class WarriorTechniqueTests
         public readonly Player Player;
         public readonly Character Target = new GameObject("TechniqueTarget").AddComponent<Character>();
         public readonly WarriorTechniqueSystem.WarriorTechniqueHud Hud = Object.FindObjectsOfType<WarriorTechniqueSystem.WarriorTechniqueHud>().Single();
+        /// <summary>The Crusader set as the test gives it: chest, legs and helmet, its set effect with all three worn.</summary>
+        public readonly ItemDrop.ItemData[] Set;
 
         public Scene()
         {
             Player = GameFixture.NewPlayer();
             Player.m_localPlayer = Player;
-            Player.GetSEMan().AddStatusEffect(Bundle.LoadAsset<StatusEffect>("SE_CrusaderArmor_DO"));
+            StatusEffect armor = Bundle.LoadAsset<StatusEffect>("SE_CrusaderArmor_DO");
+            Set = new[] { ItemDrop.ItemData.ItemType.Chest, ItemDrop.ItemData.ItemType.Legs, ItemDrop.ItemData.ItemType.Helmet }.Select(type => new ItemDrop.ItemData
+            {
+                m_dropPrefab = ObjectDB.instance.GetItemPrefab("ArmorCrusader" + type + "_DO"),
+                m_shared = { m_itemType = type, m_setName = "Crusader", m_setSize = 3, m_setStatusEffect = armor }
+            }).ToArray();
+            foreach (ItemDrop.ItemData piece in Set) Player.EquipItem(piece);
         }
 
         public ItemDrop.ItemData Equip(string prefab)
@@ -217,7 +225,7 @@ public class WarriorTechniqueTests
     }
 
     [Fact]
-    public void Techniques_ModifiersSwitchesAndSourcesDecideWhatCounts()
+    public void Techniques_ModifiersSwitchesAndSourcesDecideWhatCounts_TakingOffASetPieceEndsTheSetsTechnique()
     {
         var enabled = (ConfigEntry<bool>)Entry("Enable Warrior Technique System");
         var ui = (ConfigEntry<bool>)Entry("Enable Custom UI");
@@ -259,7 +267,7 @@ public class WarriorTechniqueTests
             activation.BoxedValue = "Crusader Armor|StatusEffect|SE_CrusaderArmor_DO|Execution";
             Assert.Equal(new[] { "0/12" }, scene.Labels());
             Assert.Same(Bundle.LoadAsset<Sprite>("Technique_Execution_DO").texture, GUI.Drawn[0].Image);
-            scene.Player.GetSEMan().RemoveStatusEffect("SE_CrusaderArmor_DO".GetStableHashCode());
+            scene.Player.UnequipItem(scene.Set[1]);
             scene.Hit(1);
             Assert.Empty(scene.Labels());
         }

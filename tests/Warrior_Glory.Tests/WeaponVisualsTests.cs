@@ -121,22 +121,28 @@ public class WeaponVisualsTests
     }
 
     [Fact]
-    public void ExtraAttachments_SitOnTheirBones_AndGoWhenTheItemChanges() => WithItemType(ItemDrop.ItemData.ItemType.OneHandedWeapon, _ =>
+    public void ExtraAttachments_SitOnTheirBones_WithTheItemsQuality_InEitherHand_AndGoWhenTheItemChanges() => WithItemType(ItemDrop.ItemData.ItemType.OneHandedWeapon, _ =>
     {
         Child(Prefab, "attach");
-        Child(Prefab, "attach_Spine2", new Vector3(0f, 0.4f, 0f));
+        Child(Child(Prefab, "attach_Spine2", new Vector3(0f, 0.4f, 0f)), "glow").AddComponent<ParticleIntensityScaler>();
         VisEquipment vis = Body(player: true);
         vis.m_visual = Child(vis.gameObject, "Visual");
         Transform spine = Child(Child(vis.m_visual, "Hips"), "Spine2", new Vector3(0f, 0.3f, 0f)).transform;
 
-        vis.SetRightItem(Dagger);
+        vis.SetRightItem(Dagger, 2);
         vis.UpdateEquipmentVisuals();
         Transform extra = spine.Find("WG_Extra_attach_Spine2");
         Assert.True(extra.position == spine.position);
+        Assert.Equal(2, extra.GetComponentInChildren<ParticleIntensityScaler>().m_quality);
 
         vis.SetRightItem("Iron");
+        vis.SetLeftItem(Dagger, 0, 3);
         vis.UpdateEquipmentVisuals();
         Assert.True(extra == null);
+        Assert.Equal(3, spine.Find("WG_Extra_attach_Spine2").GetComponentInChildren<ParticleIntensityScaler>().m_quality);
+
+        vis.SetLeftItem("", 0, 0);
+        vis.UpdateEquipmentVisuals();
         Assert.Equal(0, spine.childCount);
     });
 
