@@ -42,7 +42,7 @@ public class ExtraStatsTests
     }
 
     [Fact]
-    public void MaxStats_TableItemsAddHealthAndStaminaOverTheFoods()
+    public void MaxStats_TableItemsAddHealthAndStaminaOverTheFoods_ASecondCapeReplacesTheFirst()
     {
         Run(p =>
         {
@@ -55,7 +55,7 @@ public class ExtraStatsTests
             p.EquipItem(Item("ArmorLegionaryBelt_DO", Type.Utility));
             Assert.Equal(stamina + 15f, Food(p).stamina);
             p.EquipItem(Item("ArmorNocturneBladeCape_DO"));
-            Assert.Equal((hp + 30f, stamina + 35f), (Food(p).hp, Food(p).stamina));
+            Assert.Equal((hp, stamina + 35f), (Food(p).hp, Food(p).stamina));
         });
     }
 
@@ -85,7 +85,6 @@ public class ExtraStatsTests
             p.EquipItem(cape);
             Assert.True(Block(p, foe));
             Assert.Equal((stamina + 5f, health), Stats(p));
-            p.UnequipItem(cape);
             p.EquipItem(Item("ArmorCharredWarlordCape_DO"));
             Assert.True(Block(p, foe));
             Assert.Equal((stamina + 5f, health + 3f), Stats(p));
@@ -122,9 +121,9 @@ public class ExtraStatsTests
         return p.GetCurrentAttack().CanStartChainAttack();
     }
 
-    private static void Attacking(Player p, params string[] items)
+    private static void Attacking(Player p, params ItemDrop.ItemData[] items)
     {
-        foreach (string item in items) p.EquipItem(Item(item, Type.Chest));
+        foreach (ItemDrop.ItemData item in items) p.EquipItem(item);
         p.EquipItem(new ItemDrop.ItemData { m_shared = { m_itemType = Type.OneHandedWeapon, m_attack = { m_chainTime = 0.12f } } });
     }
 
@@ -133,7 +132,7 @@ public class ExtraStatsTests
     {
         Run(p =>
         {
-            Attacking(p, "ArmorCaptainChest_DO");
+            Attacking(p, Item("ArmorCaptainChest_DO", Type.Chest));
             Animator animator = p.GetComponentInChildren<Animator>();
             Assert.True(StartAndStep(p));
             Assert.Equal(1.5f, animator.speed);
@@ -155,7 +154,7 @@ public class ExtraStatsTests
         var legs = new ExtraStatEntry("ArmorCaptainLegs_DO", ExtraStatType.AttackSpeed, 15f, ExtraSourceType.ItemDrop);
         Run(p =>
         {
-            Attacking(p, "ArmorCaptainChest_DO", "ArmorCaptainLegs_DO");
+            Attacking(p, Item("ArmorCaptainChest_DO", Type.Chest), Item("ArmorCaptainLegs_DO", Type.Legs));
             Animator animator = p.GetComponentInChildren<Animator>();
             Assert.True(StartAndStep(p));
             Assert.Equal(1.25f, animator.speed);
@@ -186,7 +185,6 @@ public class ExtraStatsTests
             seman.RemoveStatusEffect(SEMan.s_statusEffectWet);
             p.EquipItem(Item("ArmorCaptainChest_DO", Type.Chest));
             Assert.Null(seman.AddStatusEffect(SEMan.s_statusEffectWet));
-            wet.m_character = p;
             Assert.Null(seman.AddStatusEffect(wet));
             Assert.Empty(seman.GetStatusEffects());
         }), new ExtraStatEntry("ArmorCaptainChest_DO", ExtraStatType.WetImmune, 1f, ExtraSourceType.ItemDrop));
@@ -206,15 +204,19 @@ public class ExtraStatsTests
     }
 
     [Fact]
-    public void SkillBonus_TheClonedLegionaryEffectRaisesThrowingByTwo_OtherSkillsUntouched()
+    public void SkillBonus_APlayerHoldsAndRaisesThrowing_TheLegionaryEffectAddsTwoAndNamesIt()
     {
         Run(p =>
         {
             StatusEffect asset = ObjectDB.instance.m_StatusEffects.Single(s => s.name == "SE_LegionaryArmor_DO");
-            Assert.NotSame(asset, p.GetSEMan().AddStatusEffect(asset));
-            p.GetSkills().SetSkillLevel(Skills.SkillType.Swords, 5f);
-            Assert.Equal(2f, p.GetSkillLevel(CustomSkills.GetSkillType("Throwing")));
+            StatusEffect legionary = p.GetSEMan().AddStatusEffect(asset);
+            Assert.NotSame(asset, legionary);
+            Skills.SkillType throwing = CustomSkills.GetSkillType("Throwing");
+            p.GetSkills().RaiseSkill(throwing);
+            p.GetSkills().RaiseSkill(Skills.SkillType.Swords, 5f);
+            Assert.Equal(3f, p.GetSkillLevel(throwing));
             Assert.Equal(5f, p.GetSkillLevel(Skills.SkillType.Swords));
+            Assert.Contains("Throwing <color=orange>+2</color>\n", legionary.GetTooltipString());
         });
     }
 

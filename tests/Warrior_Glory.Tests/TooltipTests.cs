@@ -19,7 +19,7 @@ public class TooltipTests
         (SE_Stats)ObjectDB.instance.m_StatusEffects.Single(s => s.name == "SE_LegionaryArmor_DO").Clone();
 
     [Fact]
-    public void Tooltips_ExtraLinesBeforeTheEffect_LabelOnTop_ThrowingBlockLinesHidden_SkillLineInTheEffect()
+    public void Tooltips_ExtraLinesBeforeTheEffect_LabelOnTop_ThrowingBlockAndParryLinesHidden_SkillLineInTheEffect()
     {
         ItemDrop.ItemData cape = Item("ArmorCharredWarlordCape_DO");
         cape.m_shared.m_equipStatusEffect = ScriptableObject.CreateInstance<SE_Stats>();
@@ -33,13 +33,13 @@ public class TooltipTests
         Assert.StartsWith($"<align=center><color=#78D6C8>[ {L("$offhand_DO")} ]</color></align>\n", tip);
         Assert.Contains("\n$item_value: ", tip);
         Assert.DoesNotContain("$item_block", tip);
+        Assert.DoesNotContain("$item_parryadrenaline", tip);
         Assert.DoesNotContain("$item_weight", tip);
 
         SE_Stats legionary = Legionary();
         legionary.m_ttl = 600f;
         legionary.m_percentigeDamageModifiers.m_slash = -0.1f;
-        string skill = L("$skill_" + CustomSkills.GetSkillType("Throwing").ToString().ToLower());
-        Assert.EndsWith($"{skill} <color=orange>+2</color>\n$inventory_slash: <color=orange>-10%</color>\n$se_ttl: <color=orange>600</color>\n", legionary.GetTooltipString());
+        Assert.EndsWith("Throwing <color=orange>+2</color>\n$inventory_slash: <color=orange>-10%</color>\n$se_ttl: <color=orange>600</color>\n", legionary.GetTooltipString());
     }
 
     [Fact]
@@ -55,6 +55,6 @@ public class TooltipTests
         SE_Stats legionary = Legionary();
         legionary.m_skillLevel = Skills.SkillType.Swords;
         legionary.m_skillLevelModifier = 1f;
-        Assert.Equal($"{L("$skill_swords")} <color=orange>+1</color>\n{L("$skill_" + CustomSkills.GetSkillType("Throwing").ToString().ToLower())} <color=orange>+2</color>\n", legionary.GetTooltipString());
+        Assert.Equal($"{L("$skill_swords")} <color=orange>+1</color>\nThrowing <color=orange>+2</color>\n", legionary.GetTooltipString());
     }
 }
