@@ -1,9 +1,11 @@
-// Stand-in for the game's network layer (ZNet, ZNetPeer, ZRpc, ZPackage, ZNetView, ZDO, ZDOMan),
-// in one process: peers are linked pairs, an rpc delivers to the other side's handler, and a view's
-// rpc reaches every view of the same network object. The receiving side's ZNet is ZNet.instance
-// while its handler runs.
+// Stand-in for the game's network layer (ZNet, ZNetPeer, ZRpc, ZPackage, ZNetView, ZDO, ZDOMan):
+// peers are the two ends of a link, in one process or across two (only framework types cross it:
+// a method name and its arguments, a package as its bytes); an rpc delivers to the other end's
+// handler once that end's connection is set up, and a view's rpc reaches every view of the same
+// network object. The receiving side's ZNet is ZNet.instance while its handler runs.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -28,29 +30,57 @@ public class ZNet : MonoBehaviour
     public List<ZNetPeer> GetPeers() => m_peers;
     public ZNetPeer GetPeer(ZRpc rpc) => m_peers.FirstOrDefault(p => p.m_rpc == rpc);
 
+    /// <summary>The client sends its peer info once its connection is set up; the server takes it.</summary>
     public void OnNewConnection(ZNetPeer peer)
     {
         m_peers.Add(peer);
         peer.m_rpc.m_znet = this;
+        if (m_isServer)
+        {
+            peer.m_rpc.Register<ZPackage>("PeerInfo", RPC_PeerInfo);
+        }
+        else
+        {
+            var info = new ZPackage();
+            info.Write(ZDOMan.GetSessionID());
+            peer.m_rpc.Invoke("PeerInfo", info);
+        }
+        peer.m_rpc.SetUp();
+    }
+
+    /// <summary>The server has the client as a connected peer.</summary>
+    private void RPC_PeerInfo(ZRpc rpc, ZPackage pkg)
+    {
+        GetPeer(rpc).m_uid = pkg.ReadLong();
+    }
+
+    /// <summary>A frame: a peer whose socket has closed is disconnected.</summary>
+    public void Update()
+    {
+        foreach (ZNetPeer peer in m_peers.Where(p => !p.m_rpc.m_socket.IsConnected()).ToList()) Disconnect(peer);
     }
 
     public void Disconnect(ZNetPeer peer)
     {
-        if (peer == null) return;
         m_peers.Remove(peer);
         peer.m_rpc.m_socket.Close();
-        peer.m_rpc.m_remote?.m_socket.Close();
         if (!m_isServer) m_connectionStatus = ConnectionStatus.ErrorDisconnected;
     }
 
+    /// <summary>
+    /// The host's part: this side's end of a link to another side, in this process or another.
+    /// <paramref name="remote"/> is the other end's <see cref="ZRpc.Receive"/>.
+    /// </summary>
+    public static ZNetPeer Connect(string remoteHost, Action<string, object[]> remote) =>
+        new(new ZRpc(new ZSocket(remoteHost, () => remote(null, null)), remote));
+
     /// <summary>The host's part: links two sides in this process, each with a peer for the other.</summary>
-    public static (ZNetPeer onA, ZNetPeer onB) Link(ZNet a, string hostA, ZNet b, string hostB)
+    public static (ZNetPeer onA, ZNetPeer onB) Link(string hostA, string hostB)
     {
-        var rpcA = new ZRpc(new ZSocket(hostB)) { m_znet = a };
-        var rpcB = new ZRpc(new ZSocket(hostA)) { m_znet = b };
-        rpcA.m_remote = rpcB;
-        rpcB.m_remote = rpcA;
-        return (new ZNetPeer(rpcA), new ZNetPeer(rpcB));
+        ZNetPeer onB = null;
+        ZNetPeer onA = Connect(hostB, (method, args) => onB.m_rpc.Receive(method, args));
+        onB = Connect(hostA, onA.m_rpc.Receive);
+        return (onA, onB);
     }
 }
 
@@ -64,82 +94,107 @@ public interface ISocket
 public class ZSocket : ISocket
 {
     private readonly string m_host;
+    private readonly Action m_closeRemote;
     private bool m_connected = true;
-    public ZSocket(string host) { m_host = host; }
+    public ZSocket(string host, Action closeRemote) { m_host = host; m_closeRemote = closeRemote; }
     public string GetHostName() => m_host;
     public bool IsConnected() => m_connected;
-    public void Close() => m_connected = false;
+
+    /// <summary>Closing one end closes the other.</summary>
+    public void Close()
+    {
+        if (!m_connected) return;
+        m_connected = false;
+        m_closeRemote();
+    }
 }
 
 public class ZNetPeer
 {
     public readonly ZRpc m_rpc;
-    public readonly long m_uid;
-    private static long s_nextUid = 1000;
+    /// <summary>The id from the peer's peer info; 0 until that has arrived.</summary>
+    public long m_uid;
 
-    public ZNetPeer(ZRpc rpc)
-    {
-        m_rpc = rpc;
-        m_uid = ++s_nextUid;
-    }
+    public ZNetPeer(ZRpc rpc) { m_rpc = rpc; }
 }
 
 public class ZRpc
 {
     public readonly ISocket m_socket;
-    internal ZRpc m_remote;
     internal ZNet m_znet;
+    private readonly Action<string, object[]> m_remote;
     private readonly Dictionary<string, Action<ZRpc, object[]>> m_functions = new();
-    private readonly List<(string method, object[] args)> m_inFlight = new();
+    /// <summary>What arrived before this side's connection was set up; null once it is.</summary>
+    private List<(string method, object[] args)> m_waiting = new();
 
-    public ZRpc(ISocket socket) { m_socket = socket; }
+    public ZRpc(ISocket socket, Action<string, object[]> remote) { m_socket = socket; m_remote = remote; }
 
-    public void Register(string name, Action<ZRpc> f) => Register(name, (rpc, _) => f(rpc));
-    public void Register<T>(string name, Action<ZRpc, T> f) => Register(name, (rpc, args) => f(rpc, (T)args[0]));
+    public void Register(string name, Action<ZRpc> f) => m_functions[name] = (rpc, _) => f(rpc);
+    public void Register<T>(string name, Action<ZRpc, T> f) => m_functions[name] = (rpc, args) => f(rpc, (T)args[0]);
 
-    /// <summary>A message that reached this side before its handler did is handled now, as it would arrive later over a network.</summary>
-    private void Register(string name, Action<ZRpc, object[]> f)
-    {
-        m_functions[name] = f;
-        foreach (var message in m_inFlight.Where(m => m.method == name).ToList())
-        {
-            m_inFlight.Remove(message);
-            Receive(message.method, message.args);
-        }
-    }
-
-    /// <summary>Delivers to the other side's handler of that name; nothing happens while the link is closed.</summary>
+    /// <summary>Sends to the other end, a package as its bytes; nothing goes while the socket is closed.</summary>
     public void Invoke(string method, params object[] parameters)
     {
-        if (m_remote == null || !m_socket.IsConnected()) return;
-        m_remote.Receive(method, parameters.Select(p => p is ZPackage pkg ? new ZPackage(pkg) : p).ToArray());
+        if (m_socket.IsConnected()) m_remote(method, parameters.Select(p => p is ZPackage pkg ? pkg.GetArray() : p).ToArray());
     }
 
-    private void Receive(string method, object[] args)
+    /// <summary>
+    /// A message from the other end (a null method: its socket closed). It waits until this side's
+    /// connection is set up; then its handler, if this side has one, runs.
+    /// </summary>
+    public void Receive(string method, object[] args)
     {
         if (!m_socket.IsConnected()) return;
-        if (!m_functions.TryGetValue(method, out Action<ZRpc, object[]> handler))
+        if (method == null)
         {
-            m_inFlight.Add((method, args));
+            m_socket.Close();
             return;
         }
+        if (m_waiting != null)
+        {
+            m_waiting.Add((method, args));
+            return;
+        }
+        if (!m_functions.TryGetValue(method, out Action<ZRpc, object[]> handler)) return;
         ZNet previous = ZNet.instance;
-        ZNet.instance = m_znet ?? previous;
-        try { handler(this, args); }
+        ZNet.instance = m_znet;
+        try { handler(this, args.Select(a => a is byte[] bytes ? new ZPackage(bytes) : a).ToArray()); }
         finally { ZNet.instance = previous; }
+    }
+
+    /// <summary>The end of OnNewConnection: what arrived before is handled now.</summary>
+    internal void SetUp()
+    {
+        List<(string method, object[] args)> waiting = m_waiting;
+        m_waiting = null;
+        foreach ((string method, object[] args) in waiting) Receive(method, args);
     }
 }
 
 public class ZPackage
 {
-    private readonly List<object> m_values;
-    private int m_read;
+    private readonly MemoryStream m_stream;
+    private readonly BinaryWriter m_writer;
+    private readonly BinaryReader m_reader;
 
-    public ZPackage() { m_values = new List<object>(); }
-    internal ZPackage(ZPackage other) { m_values = new List<object>(other.m_values); }
+    public ZPackage() : this(Array.Empty<byte>())
+    {
+    }
 
-    public void Write(string value) => m_values.Add(value);
-    public string ReadString() => (string)m_values[m_read++];
+    public ZPackage(byte[] data)
+    {
+        m_stream = new MemoryStream();
+        m_stream.Write(data);
+        m_stream.Position = 0;
+        m_writer = new BinaryWriter(m_stream);
+        m_reader = new BinaryReader(m_stream);
+    }
+
+    public byte[] GetArray() => m_stream.ToArray();
+    public void Write(string value) => m_writer.Write(value);
+    public void Write(long value) => m_writer.Write(value);
+    public string ReadString() => m_reader.ReadString();
+    public long ReadLong() => m_reader.ReadInt64();
 }
 
 public struct ZDOID : IEquatable<ZDOID>

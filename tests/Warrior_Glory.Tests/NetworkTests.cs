@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -27,30 +28,43 @@ public class NetworkTests
     private static (ZNet server, ZNet client, ZNetPeer onServer, ZNetPeer onClient) Connected()
     {
         ZNet server = NewZNet(true), client = NewZNet(false);
-        var (onServer, onClient) = ZNet.Link(server, "server", client, "client");
+        var (onServer, onClient) = ZNet.Link("server", "client");
         server.OnNewConnection(onServer);
         client.OnNewConnection(onClient);
         return (server, client, onServer, onClient);
     }
 
     [Fact]
-    public void Handshake_SameVersionIsValidated_AnotherVersionIsRefused()
+    public void Handshake_SameVersionIsValidatedAndAdmitted_AnotherVersionOrNoneIsRefused()
     {
         var (server, _, onServer, _) = Connected();
         Assert.Contains(onServer.m_rpc, RpcHandlers.ValidatedPeers);
+        Assert.Equal(ZDOMan.GetSessionID(), onServer.m_uid);
         Assert.Empty(Warrior_GloryPlugin.ConnectionError);
 
+        // A client without the plug-in sends its peer info but no version: it gets the version
+        // error and is dropped before it is admitted.
+        var sent = new List<(string method, object[] args)>();
+        ZNetPeer bareOnServer = ZNet.Connect("bare", (method, args) => sent.Add((method, args)));
+        server.OnNewConnection(bareOnServer);
+        var info = new ZPackage();
+        info.Write(7L);
+        bareOnServer.m_rpc.Receive("PeerInfo", new object[] { info.GetArray() });
+        Assert.Contains(sent, m => m.method == "Error" && (int)m.args[0] == (int)ZNet.ConnectionStatus.ErrorVersion);
+        Assert.Equal(0, bareOnServer.m_uid);
+        Assert.DoesNotContain(bareOnServer, server.GetPeers());
+        Assert.False(bareOnServer.m_rpc.m_socket.IsConnected());
+
         // A client of another build: the server drops it and does not list it.
-        ZNet other = NewZNet(false);
-        var (otherOnServer, otherOnClient) = ZNet.Link(server, "server", other, "other");
+        var (otherOnServer, otherOnClient) = ZNet.Link("server", "other");
         server.OnNewConnection(otherOnServer);
         otherOnClient.m_rpc.Invoke("Warrior_Glory_VersionCheck", Version("0.9.0"));
         Assert.DoesNotContain(otherOnServer.m_rpc, RpcHandlers.ValidatedPeers);
         Assert.DoesNotContain(otherOnServer, server.GetPeers());
 
         // A server of another build: the client names both versions and disconnects.
-        ZNet oldServer = NewZNet(true), ourClient = NewZNet(false);
-        var (onOldServer, onOurClient) = ZNet.Link(oldServer, "old", ourClient, "ours");
+        ZNet ourClient = NewZNet(false);
+        var (onOldServer, onOurClient) = ZNet.Link("old", "ours");
         ourClient.OnNewConnection(onOurClient);
         onOldServer.m_rpc.Invoke("Warrior_Glory_VersionCheck", Version("0.9.0"));
         try
@@ -68,7 +82,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void Disconnect_RemovesThePeerOnTheServerOnly()
+    public void Disconnect_ALeavingClientIsRemovedByTheServersUpdate_OnTheServerOnly()
     {
         var (server, client, onServer, onClient) = Connected();
         RpcHandlers.ValidatedPeers.Add(onClient.m_rpc);
@@ -76,8 +90,9 @@ public class NetworkTests
         {
             client.Disconnect(onClient);
             Assert.Contains(onClient.m_rpc, RpcHandlers.ValidatedPeers);
-            server.Disconnect(onServer);
+            server.Update();
             Assert.DoesNotContain(onServer.m_rpc, RpcHandlers.ValidatedPeers);
+            Assert.Empty(server.GetPeers());
         }
         finally
         {
