@@ -18,6 +18,8 @@ public class ZNet : MonoBehaviour
 
     public bool m_isServer;
     public readonly List<ZNetPeer> m_peers = new();
+    /// <summary>The server's admins, by their host names.</summary>
+    public readonly List<string> m_adminList = new();
 
     public void Awake()
     {
@@ -193,8 +195,12 @@ public class ZPackage
     public byte[] GetArray() => m_stream.ToArray();
     public void Write(string value) => m_writer.Write(value);
     public void Write(long value) => m_writer.Write(value);
+    public void Write(int value) => m_writer.Write(value);
+    public void Write(bool value) => m_writer.Write(value);
     public string ReadString() => m_reader.ReadString();
     public long ReadLong() => m_reader.ReadInt64();
+    public int ReadInt() => m_reader.ReadInt32();
+    public bool ReadBool() => m_reader.ReadBoolean();
 }
 
 public struct ZDOID : IEquatable<ZDOID>

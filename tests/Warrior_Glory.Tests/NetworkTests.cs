@@ -37,7 +37,7 @@ public class NetworkTests
     [Fact]
     public void Handshake_SameVersionIsValidatedAndAdmitted_AnotherVersionOrNoneIsRefused()
     {
-        var (server, _, onServer, _) = Connected();
+        var (server, client, onServer, onClient) = Connected();
         Assert.Contains(onServer.m_rpc, RpcHandlers.ValidatedPeers);
         Assert.Equal(ZDOMan.GetSessionID(), onServer.m_uid);
         Assert.Empty(Warrior_GloryPlugin.ConnectionError);
@@ -76,6 +76,8 @@ public class NetworkTests
         }
         finally
         {
+            client.Disconnect(onClient);
+            server.Update();
             Warrior_GloryPlugin.ConnectionError = "";
             RpcHandlers.ValidatedPeers.Clear();
         }

@@ -6,7 +6,9 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using ServerSync;
+using UnityEngine;
 using Xunit;
+using Toggle = Warrior_Glory.Warrior_GloryPlugin.Toggle;
 
 namespace Warrior_Glory.Tests;
 
@@ -87,6 +89,89 @@ public class StartAndConfigTests
         {
             WarriorTechniqueSystemConfigs.DefinitionsChanged -= OnChanged;
             entry.Value = 12;
+        }
+    }
+
+    private static GameFixture s_serverGame = null!;
+
+    /// <summary>In the other process: the server's game, started with <paramref name="cfg"/> in its config file.</summary>
+    private static void StartServer(string cfg)
+    {
+        s_serverGame = new GameFixture(cfg);
+        new GameObject("_ZNetServer").AddComponent<ZNet>().m_isServer = true;
+    }
+
+    /// <summary>In the other process: the server takes a connection from the client end <paramref name="client"/> and gives back its own end.</summary>
+    private static Action<string, object[]> Accept(Action<string, object[]> client)
+    {
+        ZNetPeer peer = ZNet.Connect("client", client);
+        ZNet.instance.OnNewConnection(peer);
+        return peer.m_rpc.Receive;
+    }
+
+    /// <summary>In the other process: a change made on the server.</summary>
+    private static void SetOnServer(string key, object value) =>
+        s_serverGame.Plugin.Config.Entries.Single(e => e.Definition.Key == key).BoxedValue = value;
+
+    /// <summary>In the other process: the server makes a host one of its admins.</summary>
+    private static void MakeAdmin(string host) => ZNet.instance.m_adminList.Add(host);
+
+    /// <summary>This game connects as a client to the server in <paramref name="server"/>.</summary>
+    private static (ZNet client, ZNetPeer onClient) ConnectTo(OtherProcess server)
+    {
+        ZNet client = new GameObject("_ZNetClient").AddComponent<ZNet>();
+        Action<string, object[]> toServer = null!;
+        ZNetPeer onClient = ZNet.Connect("server", (method, args) => toServer(method, args));
+        toServer = (Action<string, object[]>)server.Call(typeof(StartAndConfigTests), nameof(Accept), (Action<string, object[]>)onClient.m_rpc.Receive)!;
+        client.OnNewConnection(onClient);
+        return (client, onClient);
+    }
+
+    [Fact]
+    public void Config_AServersSyncedValuesReachItsClients_AndItsLockHoldsThemAgainstAllButAdmins()
+    {
+        var server = new OtherProcess();
+        server.Call(typeof(StartAndConfigTests), nameof(StartServer),
+            "[Warrior Technique System - General]\nSuppression Base Max Progress = 30\n[Warrior Technique System - UI]\nUI Position X = 100\n");
+        var progress = (ConfigEntry<int>)_game.Plugin.Config.Entries.Single(e => e.Definition.Key == "Suppression Base Max Progress");
+        var locked = (ConfigEntry<Toggle>)_game.Plugin.Config.Entries.Single(e => e.Definition.Key == "Lock Configuration");
+        var uiX = (ConfigEntry<float>)_game.Plugin.Config.Entries.Single(e => e.Definition.Key == "UI Position X");
+        var (client, onClient) = ConnectTo(server);
+        try
+        {
+            Assert.Equal(30, progress.Value);
+            Assert.Equal(330f, uiX.Value);
+            server.Call(typeof(StartAndConfigTests), nameof(SetOnServer), "Suppression Base Max Progress", 25);
+            Assert.Equal(25, progress.Value);
+
+            // The lock is on: the client's edits of synced entries give way, of the lock too; a local one stands.
+            _game.SaveCfg(File.ReadAllText(_game.CfgPath).Replace("Suppression Base Max Progress = 25", "Suppression Base Max Progress = 40")
+                .Replace("Lock Configuration = On", "Lock Configuration = Off").Replace("UI Position X = 330", "UI Position X = 120"));
+            Assert.True(GameFixture.Frames(() => uiX.Value == 120f));
+            Assert.Equal(25, progress.Value);
+            Assert.Equal(Toggle.On, locked.Value);
+
+            client.Disconnect(onClient);
+            Assert.Equal(12, progress.Value);
+
+            // A client below the server's minimum version gets no values.
+            Sync.CurrentVersion = "1.0.0";
+            (client, onClient) = ConnectTo(server);
+            Assert.Equal(12, progress.Value);
+            client.Disconnect(onClient);
+
+            // An admin's edit stands.
+            Sync.CurrentVersion = Warrior_GloryPlugin.ModVersion;
+            server.Call(typeof(StartAndConfigTests), nameof(MakeAdmin), "client");
+            (client, onClient) = ConnectTo(server);
+            _game.SaveCfg(File.ReadAllText(_game.CfgPath).Replace("Suppression Base Max Progress = 25", "Suppression Base Max Progress = 40"));
+            Assert.True(GameFixture.Frames(() => progress.Value == 40));
+        }
+        finally
+        {
+            client.Disconnect(onClient);
+            Sync.CurrentVersion = Warrior_GloryPlugin.ModVersion;
+            uiX.Value = 330f;
         }
     }
 }
