@@ -162,7 +162,7 @@ namespace ServerSync
         /// </summary>
         private void OnSettingChanged(OwnConfigEntryBase entry)
         {
-            foreach (ZRpc client in m_clients) SendValues(client, new[] { entry });
+            if (entry.SynchronizedConfig) foreach (ZRpc client in m_clients) SendValues(client, new[] { entry });
             if (m_serverValues == null || m_isAdmin || !m_serverValues.TryGetValue(entry, out object serverValue)) return;
             if (m_serverValues.TryGetValue(lockedConfig, out object locked) && Convert.ToBoolean(locked)) entry.BaseConfig.BoxedValue = serverValue;
         }
