@@ -384,6 +384,7 @@ public static class ExtraStats
 
     // Cache FieldRef once to avoid repeated reflections
     private static AccessTools.FieldRef<Character, ZSyncAnimation> _zanimRef;
+    private static AccessTools.FieldRef<Character, Animator> _animatorRef;
     private static bool _attackInit;
 
     #region Per-Humanoid State + UpdateAttack dt-scaling
@@ -413,6 +414,7 @@ public static class ExtraStats
         if (_attackInit) return;
         _attackInit = true;
         _zanimRef = AccessTools.FieldRefAccess<Character, ZSyncAnimation>("m_zanim");
+        _animatorRef = AccessTools.FieldRefAccess<Character, Animator>("m_animator");
     }
 
     private static HumanoidState GetAttackState(Humanoid h)
@@ -435,8 +437,11 @@ public static class ExtraStats
         if (anim == null)
             return;
 
-        // Avoid hammering the animator every frame
-        if (Mathf.Approximately(state.LastAppliedSpeed, speed))
+        // Avoid hammering the animator every frame. A speed the game has set since (e.g. when a
+        // hit-stop ends) is applied again, while a running hit-stop is left to finish.
+        Animator animator = _animatorRef(h);
+        if (Mathf.Approximately(state.LastAppliedSpeed, speed)
+            && (animator == null || Mathf.Approximately(animator.speed, speed) || h.GetComponentInChildren<CharacterAnimEvent>()?.GetPauseTimer() > 0f))
             return;
 
         anim.SetSpeed(speed);

@@ -136,6 +136,14 @@ public class ExtraStatsTests
             Animator animator = p.GetComponentInChildren<Animator>();
             Assert.True(StartAndStep(p));
             Assert.Equal(1.5f, animator.speed);
+            p.FreezeFrame(0.15f);
+            CharacterAnimEvent animEvent = p.GetComponentInChildren<CharacterAnimEvent>();
+            animEvent.UpdateFreezeFrame(0.02f);
+            Assert.Equal(0.0001f, animator.speed);
+            animEvent.UpdateFreezeFrame(0.1f);
+            p.GetComponent<ZSyncAnimation>().SetSpeed(1f);
+            animEvent.UpdateFreezeFrame(0.02f);
+            Assert.Equal(1.5f, animator.speed);
             p.GetCurrentAttack().Stop();
             Assert.Equal(1f, animator.speed);
             foreach (Action interrupt in new Action[] { () => p.RPC_Stagger(0L, Vector3.zero), p.OnDeath })
