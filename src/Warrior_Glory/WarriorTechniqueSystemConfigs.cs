@@ -1088,8 +1088,8 @@ namespace Warrior_Glory
             // rebuild.
             if (changed)
             {
-                // The value is rewritten in canonical form. Comment lines are dropped, and rows
-                // with an empty source name disappear once any row is edited.
+                // The value is rewritten in canonical form and comment lines are dropped. A row
+                // with an empty source name is kept while it is edited; the runtime parser skips it.
                 entry.BoxedValue = SerializeEditableActivationRows(rows);
             }
         }
@@ -1184,8 +1184,8 @@ namespace Warrior_Glory
                     changed |= DrawSourceTypeField(ref row.SourceTypeRaw);
                     changed |= DrawStringField("Source Name", ref row.SourceName);
                     changed |= DrawConcreteTechniqueField(ref row.TechniqueRaw);
-                    // The modifier is free text here. A row with "0" or unparseable text is
-                    // dropped the next time the list is serialized.
+                    // The modifier is free text here. A row with "0" or unparseable text stays in the
+                    // list and is skipped by the runtime parser.
                     changed |= DrawStringField("Progress Modifier", ref row.MaxProgressModifierRaw);
 
                     GUILayout.EndVertical();
@@ -1212,8 +1212,6 @@ namespace Warrior_Glory
 
             if (changed)
             {
-                // The serializer removes rows whose modifier comes out as zero, so adding a row
-                // and setting its modifier to 0 makes it vanish on the next frame.
                 entry.BoxedValue = SerializeEditableProgressModifierRows(rows);
             }
         }
@@ -1327,8 +1325,6 @@ namespace Warrior_Glory
 
             if (changed)
             {
-                // Rows whose source name or status effect name is blank are not written back, so
-                // clearing either field deletes the row.
                 entry.BoxedValue = SerializeEditableOnProcRows(rows);
             }
         }
@@ -1800,7 +1796,7 @@ namespace Warrior_Glory
                     SourceTypeRaw = NormalizeSourceTypeRaw(parts[1]),
                     SourceName = parts[2].Trim(),
                     TechniqueRaw = NormalizeConcreteTechniqueRaw(parts[3]),
-                    MaxProgressModifierRaw = NormalizeIntText(parts[4], "0")
+                    MaxProgressModifierRaw = parts[4].Trim()
                 });
             }
 
@@ -1860,13 +1856,9 @@ namespace Warrior_Glory
                 }
 
                 string sourceName = SanitizeConfigField(row.SourceName);
-                if (string.IsNullOrWhiteSpace(sourceName))
-                {
-                    continue;
-                }
 
-                // A blank display name falls back to the source name, so a saved row always has a
-                // non-empty first field.
+                // A blank display name falls back to the source name, so a saved row with a source
+                // name always has a non-empty first field.
                 string displayName = SanitizeConfigField(string.IsNullOrWhiteSpace(row.DisplayName) ? sourceName : row.DisplayName);
                 lines.Add(displayName + "|" + NormalizeSourceTypeRaw(row.SourceTypeRaw) + "|" + sourceName + "|" + NormalizeConcreteTechniqueRaw(row.TechniqueRaw));
             }
@@ -1891,18 +1883,10 @@ namespace Warrior_Glory
                 }
 
                 string sourceName = SanitizeConfigField(row.SourceName);
-                if (string.IsNullOrWhiteSpace(sourceName))
-                {
-                    continue;
-                }
 
-                string modifierText = NormalizeIntText(row.MaxProgressModifierRaw, "0");
-                // A zero modifier has no effect, and the runtime parser skips such rows too. They
-                // are not saved.
-                if (modifierText == "0")
-                {
-                    continue;
-                }
+                // The text is kept as typed, so a row stays while its number is retyped; the
+                // runtime parser skips a zero or unparseable modifier.
+                string modifierText = SanitizeConfigField(row.MaxProgressModifierRaw);
 
                 string displayName = SanitizeConfigField(string.IsNullOrWhiteSpace(row.DisplayName) ? sourceName : row.DisplayName);
                 lines.Add(displayName + "|" + NormalizeSourceTypeRaw(row.SourceTypeRaw) + "|" + sourceName + "|" + NormalizeConcreteTechniqueRaw(row.TechniqueRaw) + "|" + modifierText);
@@ -1929,10 +1913,6 @@ namespace Warrior_Glory
 
                 string sourceName = SanitizeConfigField(row.SourceName);
                 string statusEffectName = SanitizeConfigField(row.StatusEffectName);
-                if (string.IsNullOrWhiteSpace(sourceName) || string.IsNullOrWhiteSpace(statusEffectName))
-                {
-                    continue;
-                }
 
                 string displayName = SanitizeConfigField(string.IsNullOrWhiteSpace(row.DisplayName) ? sourceName : row.DisplayName);
                 lines.Add(displayName + "|" + NormalizeSourceTypeRaw(row.SourceTypeRaw) + "|" + sourceName + "|" + NormalizeTriggerTechniqueRaw(row.TriggerTechniqueRaw) + "|" + statusEffectName);

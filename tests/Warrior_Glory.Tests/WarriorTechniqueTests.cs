@@ -128,12 +128,13 @@ public class WarriorTechniqueTests
             Assert.Equal(activation.DefaultValue, activation.BoxedValue);
 
             Draw(t => t == "▶");
-            GUILayout.TextFieldHandler = t => t switch { "Silent Thorn Armor" => "Silent|Thorn", "-2" => "0", "SE_CrusaderTrinket_DO" => " ", _ => t };
+            GUILayout.TextFieldHandler = t => t switch { "Silent Thorn Armor" => "Silent|Thorn", "SE_SilentThornArmor_DO" => "", "-2" => "-", "SE_CrusaderTrinket_DO" => " ", _ => t };
             GUILayout.SelectionGridHandler = (selected, options) => options.Length == 3 ? 2 : selected;
             Draw(_ => false);
-            Assert.StartsWith("SilentThorn|StatusEffect|SE_SilentThornArmor_DO|Suppression\nBog Cultist Armor|StatusEffect|SE_BogCultistArmor_DO|Suppression", (string)activation.BoxedValue);
-            Assert.Equal("", modifiers.BoxedValue);
-            Assert.Equal("", onProc.BoxedValue);
+            Assert.StartsWith("SilentThorn|StatusEffect||Suppression\nBog Cultist Armor|StatusEffect|SE_BogCultistArmor_DO|Suppression", (string)activation.BoxedValue);
+            Assert.Equal("Crusader Belt|Item|ArmorCrusaderBelt_DO|Suppression|-\nCaptain Belt|Item|ArmorCaptainBelt_DO|Suppression|-\nBog Cultist Belt|Item|ArmorBogCultistBelt_DO|Suppression|-", modifiers.BoxedValue);
+            Assert.Equal("Crusader Trinket|Item|ArmorCrusaderTrinket_DO|Any|", onProc.BoxedValue);
+            Assert.Equal((12, 0, 0), (Defs.GetActivationSourceDefs().Count, Defs.GetProgressModifierSourceDefs().Count, Defs.GetOnProcStatusEffectSourceDefs().Count));
         }
         finally
         {
