@@ -437,11 +437,11 @@ public static class ExtraStats
         if (anim == null)
             return;
 
-        // Avoid hammering the animator every frame. A speed the game has set since (e.g. when a
-        // hit-stop ends) is applied again, while a running hit-stop is left to finish.
+        // Avoid hammering the animator every frame. A bonus speed that the game has reset since
+        // (e.g. when a hit-stop ends) is applied again, while a running hit-stop is left to finish.
         Animator animator = _animatorRef(h);
         if (Mathf.Approximately(state.LastAppliedSpeed, speed)
-            && (animator == null || Mathf.Approximately(animator.speed, speed) || h.GetComponentInChildren<CharacterAnimEvent>()?.GetPauseTimer() > 0f))
+            && (!state.HasDesiredSpeed || animator == null || Mathf.Approximately(animator.speed, speed) || h.GetComponentInChildren<CharacterAnimEvent>()?.GetPauseTimer() > 0f))
             return;
 
         anim.SetSpeed(speed);
