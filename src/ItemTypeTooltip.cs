@@ -135,7 +135,7 @@ public static class ItemTypeTooltip
 
         if (item.m_shared != null && !string.IsNullOrEmpty(item.m_shared.m_name) && ObjectDB.instance != null)
         {
-            var prefab = ObjectDB.instance.GetItemPrefab(item.m_shared.m_name);
+            var prefab = ObjectDB.instance.m_items.Find(p => p != null && p.TryGetComponent(out ItemDrop drop) && drop.m_itemData.m_shared.m_name == item.m_shared.m_name);
             if (prefab != null)
                 return Utils.GetPrefabName(prefab.name);
         }

@@ -259,11 +259,12 @@ namespace Warrior_Glory
             }
 
             Attack attack = s_currentAttackRef(player);
-            // State is dropped as soon as no attack is running, so fired sets never carry over
-            // into the next swing.
+            // State and the recorded attack sources are dropped as soon as no attack is running,
+            // so fired sets never carry over into the next swing.
             if (attack == null || attack.IsDone())
             {
                 ClearPlayerState(player);
+                s_attackSources.Clear();
                 return;
             }
 

@@ -1199,6 +1199,15 @@ namespace Warrior_Glory
 
             if (!s_playerStates.TryGetValue(playerId, out PlayerAnimatorState state))
             {
+                // States of players that have left (their Animator is destroyed) are dropped here.
+                foreach (KeyValuePair<int, PlayerAnimatorState> left in new List<KeyValuePair<int, PlayerAnimatorState>>(s_playerStates))
+                {
+                    if (left.Value.Animator == null)
+                    {
+                        s_playerStates.Remove(left.Key);
+                    }
+                }
+
                 state = new PlayerAnimatorState { Animator = animator };
                 s_playerStates[playerId] = state;
 
@@ -3138,9 +3147,13 @@ namespace Warrior_Glory
                         return;
                     }
 
-                    // Restore speed after the freeze-frame slow-motion update.
+                    // Restore speed after the freeze-frame slow-motion update. Like UpdatePlayer, only
+                    // the local player's Animator speed is written.
                     UpdateActiveCustomClipState(player, state);
-                    UpdateAnimationSpeed(player, state);
+                    if (player == Player.m_localPlayer)
+                    {
+                        UpdateAnimationSpeed(player, state);
+                    }
                 }
                 catch (Exception e)
                 {

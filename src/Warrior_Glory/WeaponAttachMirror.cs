@@ -518,8 +518,8 @@ namespace Warrior_Glory
             }
 
             Transform backAttach = prefab.transform.Find("attach_back");
-            Transform actualBackAttach = backAttach != null ? backAttach : attach;
             Transform backMirrorAttach = prefab.transform.Find("attach_mirror_back");
+            Transform actualBackAttach = backAttach != null && backMirrorAttach != null ? backAttach : attach;
             // The back-specific mirror attach is used only when both back attaches exist, so the
             // source and reference transforms always come from the same pair.
             Transform sourceMirrorAttach = backAttach != null && backMirrorAttach != null
