@@ -27,7 +27,7 @@ public class ProjectileTests
         return go.AddComponent<T>();
     }
 
-    private Character Someone<T>(string name) where T : Character => Made(new GameObject(name)).AddComponent<T>();
+    private T Someone<T>(string name) where T : Character => Made(new GameObject(name)).AddComponent<T>();
 
     private void Cleanup()
     {
@@ -82,7 +82,7 @@ public class ProjectileTests
         {
             Made(Add<Aoe>(prefab, "blade").gameObject);
             Add<Projectile>(prefab.transform.Find("blade").gameObject, "shard");
-            Player.m_localPlayer = (Player)Someone<Player>("WG_TestLocal");
+            Player.m_localPlayer = Someone<Player>("WG_TestLocal");
 
             GameObject copy = Copy(Chakram);
             Assert.Equal(ZDOMan.GetSessionID(), copy.GetComponent<ZNetView>().GetZDO().GetOwner());
@@ -109,7 +109,7 @@ public class ProjectileTests
             Aoe kept = Add<Aoe>(prefab, "kept");
             Made(kept.gameObject);
             kept.m_owner = Someone<Character>("WG_TestKept");
-            Player.m_localPlayer = (Player)Someone<Player>("WG_TestLocal");
+            Player.m_localPlayer = Someone<Player>("WG_TestLocal");
 
             Character carrier = Someone<Character>("WG_TestCarrier");
             GameObject carried = Copy(Chakram, carrier.transform);
@@ -123,7 +123,7 @@ public class ProjectileTests
             thrown.GetComponent<Projectile>().m_owner = thrower;
             Assert.Same(thrower, Add<Aoe>(thrown, "burst").m_owner);
 
-            Player.m_localPlayer = (Player)Someone<Player>("WG_TestLocal2");
+            Player.m_localPlayer = Someone<Player>("WG_TestLocal2");
             ZNetView.s_useZDO = new ZDO(new ZDOID(77, 1), 77);
             GameObject remote = Copy(Chakram);
             Assert.Null(remote.GetComponent<Projectile>().m_owner);
