@@ -115,18 +115,18 @@ public class PlayerAnimationTests
 		Assert.Same(rig.Controller, Rig.Anim(player).runtimeAnimatorController);
 
 		Rig.FixedUpdate(player);
-		var layer = Assert.IsType<AnimatorOverrideController>(Rig.Anim(player).runtimeAnimatorController);
-		Assert.Equal("WG_PlayerAnimationSystem_OverrideController", layer.name);
-		Assert.Same(Clip("spear_chain_01_DO"), layer["DualAxes Attack 1"]);
-		Assert.Same(Clip("gladius_secondary_DO"), layer["Sword-Attack-R4"]);
-		Assert.Same(Clip("spear_idle_DO"), layer["IdleTweaked"]);
-		Assert.Null(layer["Walk New"]);
+		var overrideController = Assert.IsType<AnimatorOverrideController>(Rig.Anim(player).runtimeAnimatorController);
+		Assert.Equal("WG_PlayerAnimationSystem_OverrideController", overrideController.name);
+		Assert.Same(Clip("spear_chain_01_DO"), overrideController["DualAxes Attack 1"]);
+		Assert.Same(Clip("gladius_secondary_DO"), overrideController["Sword-Attack-R4"]);
+		Assert.Same(Clip("spear_idle_DO"), overrideController["IdleTweaked"]);
+		Assert.Null(overrideController["Walk New"]);
 
 		player.UnequipItem(gladius);
 		Rig.FixedUpdate(player);
-		Assert.Same(layer, Rig.Anim(player).runtimeAnimatorController);
+		Assert.Same(overrideController, Rig.Anim(player).runtimeAnimatorController);
 		var overrides = new List<KeyValuePair<AnimationClip, AnimationClip>>();
-		layer.GetOverrides(overrides);
+		overrideController.GetOverrides(overrides);
 		Assert.Equal(5, overrides.Count);
 		Assert.All(overrides, pair => Assert.Null(pair.Value));
 	}
@@ -251,8 +251,8 @@ public class PlayerAnimationTests
 		{
 			local.GetComponent<ZSyncAnimation>().SetTrigger("attack");
 			Rig.Anim(remote).Update(0.01f);
-			var layer = Assert.IsType<AnimatorOverrideController>(Rig.Anim(remote).runtimeAnimatorController);
-			Assert.Equal("WG_PlayerAnimationSystem_OverrideController", layer.name);
+			var overrideController = Assert.IsType<AnimatorOverrideController>(Rig.Anim(remote).runtimeAnimatorController);
+			Assert.Equal("WG_PlayerAnimationSystem_OverrideController", overrideController.name);
 			Assert.Same(Clip("chakram_chain_01_DO"), Rig.Anim(remote).GetCurrentAnimatorClipInfo(0).Single().clip);
 		}
 		finally
