@@ -44,71 +44,71 @@ internal static class RecipeResourceFallback
 	{
 		{
 			"CoarseThread_DO",
-			new Fallback("LeatherScraps", 2f, "Solrirex.Hunter_Legacy")
+			new Fallback("LeatherScraps", 2f, HunterLegacyGuid)
 		},
 		{
 			"FittingsBronze_DO",
-			new Fallback("Bronze", 5f, "Solrirex.Warrior_Glory")
+			new Fallback("Bronze", 5f, WarriorGloryGuid)
 		},
 		{
 			"FittingsIron_DO",
-			new Fallback("Iron", 5f, "Solrirex.Warrior_Glory")
+			new Fallback("Iron", 5f, WarriorGloryGuid)
 		},
 		{
 			"FittingsSilver_DO",
-			new Fallback("Silver", 5f, "Solrirex.Warrior_Glory")
+			new Fallback("Silver", 5f, WarriorGloryGuid)
 		},
 		{
 			"FittingsBlackmetal_DO",
-			new Fallback("BlackMetal", 5f, "Solrirex.Warrior_Glory")
+			new Fallback("BlackMetal", 5f, WarriorGloryGuid)
 		},
 		{
 			"FittingsFlametal_DO",
-			new Fallback("FlametalNew", 5f, "Solrirex.Warrior_Glory")
+			new Fallback("FlametalNew", 5f, WarriorGloryGuid)
 		},
 		{
 			"GemstoneCelestine_DO",
-			new Fallback("GemstoneGreen", 1f, "Solrirex.Hunter_Legacy")
+			new Fallback("GemstoneGreen", 1f, HunterLegacyGuid)
 		},
 		{
 			"GemstoneCryolite_DO",
-			new Fallback("GemstoneBlue", 1f, "Solrirex.Hunter_Legacy")
+			new Fallback("GemstoneBlue", 1f, HunterLegacyGuid)
 		},
 		{
 			"LeatherResined_DO",
-			new Fallback("DeerHide", 2f, "Solrirex.Hunter_Legacy")
+			new Fallback("DeerHide", 2f, HunterLegacyGuid)
 		},
 		{
 			"LeatherGreased_DO",
-			new Fallback("TrollHide", 2f, "Solrirex.Hunter_Legacy")
+			new Fallback("TrollHide", 2f, HunterLegacyGuid)
 		},
 		{
 			"LeatherFrosted_DO",
-			new Fallback("WolfPelt", 2f, "Solrirex.Hunter_Legacy")
+			new Fallback("WolfPelt", 2f, HunterLegacyGuid)
 		},
 		{
 			"LeatherTarred_DO",
-			new Fallback("LoxPelt", 2f, "Solrirex.Hunter_Legacy")
+			new Fallback("LoxPelt", 2f, HunterLegacyGuid)
 		},
 		{
 			"LeatherSapped_DO",
-			new Fallback("ScaleHide", 2f, "Solrirex.Hunter_Legacy")
+			new Fallback("ScaleHide", 2f, HunterLegacyGuid)
 		},
 		{
 			"LeatherCharred_DO",
-			new Fallback("AskHide", 1f, "Solrirex.Hunter_Legacy")
+			new Fallback("AskHide", 1f, HunterLegacyGuid)
 		},
 		{
 			"WoodResined_DO",
-			new Fallback("Wood", 1f, "Solrirex.Artisan_Mastery")
+			new Fallback("Wood", 1f, ArtisanMasteryGuid)
 		},
 		{
 			"WoodTarred_DO",
-			new Fallback("FineWood", 1f, "Solrirex.Artisan_Mastery")
+			new Fallback("FineWood", 1f, ArtisanMasteryGuid)
 		},
 		{
 			"DimEitr_DO",
-			new Fallback("GreydwarfEye", 0.33333334f, "Solrirex.Magic_Supremacy")
+			new Fallback("GreydwarfEye", 0.33333334f, MagicSupremacyGuid)
 		}
 	};
 
