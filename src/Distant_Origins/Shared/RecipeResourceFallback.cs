@@ -146,16 +146,16 @@ internal static class RecipeResourceFallback
 	/// </summary>
 	private static (string, int) Resolve(string itemName, int amount)
 	{
-		if (!Fallbacks.TryGetValue(itemName, out var value))
+		if (!Fallbacks.TryGetValue(itemName, out var fallback))
 		{
 			return (itemName, amount);
 		}
 		// The custom item is kept only when custom resources are on and its owner is loaded.
-		if (UseCustomResources && Chainloader.PluginInfos.ContainsKey(value.OwnerGuid))
+		if (UseCustomResources && Chainloader.PluginInfos.ContainsKey(fallback.OwnerGuid))
 		{
 			return (itemName, amount);
 		}
-		int item = Mathf.CeilToInt((float)amount / value.Ratio);
-		return (value.ItemName, item);
+		int item = Mathf.CeilToInt((float)amount / fallback.Ratio);
+		return (fallback.ItemName, item);
 	}
 }
