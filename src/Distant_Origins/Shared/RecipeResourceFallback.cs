@@ -155,7 +155,6 @@ internal static class RecipeResourceFallback
 		{
 			return (itemName, amount);
 		}
-		int item = Mathf.CeilToInt((float)amount / fallback.Ratio);
-		return (fallback.ItemName, item);
+		return (fallback.ItemName, Mathf.CeilToInt(amount / fallback.Ratio));
 	}
 }
