@@ -91,7 +91,7 @@ namespace Warrior_Glory
                 }
             }
 
-            return Mathf.Clamp(required, 1, 999);
+            return Mathf.Clamp(required, Defs.MinProgressRequirement, Defs.MaxProgressRequirement);
         }
 
         private static int GetProgress(Player player, WarriorTechniqueType technique)

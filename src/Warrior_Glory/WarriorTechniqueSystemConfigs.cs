@@ -18,8 +18,8 @@ namespace Warrior_Glory
         private const string ConfigSectionSources = "Warrior Technique System - Sources";
         private const string ConfigSectionUI = "Warrior Technique System - UI";
 
-        private const int MinProgressRequirement = 1;
-        private const int MaxProgressRequirement = 999;
+        internal const int MinProgressRequirement = 1;
+        internal const int MaxProgressRequirement = 999;
         private const string ExecutionIconAssetName = "Technique_Execution_DO";
         private const string DisciplineIconAssetName = "Technique_Discipline_DO";
         private const string SuppressionIconAssetName = "Technique_Suppression_DO";
