@@ -847,12 +847,8 @@ public static class ExtraStats
                 if (__instance == null)
                     return;
 
-                var animEvt = __instance as CharacterAnimEvent;
-                if (animEvt == null)
-                    return;
-
                 // The owning Character is found among the parents of the CharacterAnimEvent.
-                var humanoid = animEvt.GetComponentInParent<Character>() as Humanoid;
+                var humanoid = __instance.GetComponentInParent<Character>() as Humanoid;
                 if (humanoid == null)
                     return;
 
