@@ -1583,7 +1583,7 @@ public static class ExtraStats
         for (int i = 0; i < effects.Count; i++)
             if (Owned.TryGetValue(effects[i], out var data))
                 foreach (Bonus b in data.Bonuses)
-                    if (b.Skill == skill || (int)b.Skill == 999) level += b.Value;
+                    if (b.Skill == skill || b.Skill == Skills.SkillType.All) level += b.Value;
     }
 
     /// <summary>
