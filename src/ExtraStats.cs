@@ -628,19 +628,19 @@ public static class ExtraStats
 
                         var prefabName = item.m_dropPrefab.name;
 
-                        float _a;
-                        float _b;
-                        float _c;
+                        float _hp;
+                        float _stam;
+                        float _eitr;
                         float ap;
-                        bool _d;
+                        bool _wet;
 
                         GetItemDropBonusesForPrefab(
                             prefabName,
-                            out _a,
-                            out _b,
-                            out _c,
+                            out _hp,
+                            out _stam,
+                            out _eitr,
                             out ap,
-                            out _d);
+                            out _wet);
 
                         if (ap != 0f)
                         {
@@ -664,19 +664,19 @@ public static class ExtraStats
 
                     var rawName = se.name;
 
-                    float _x;
-                    float _y;
-                    float _z;
+                    float _hp;
+                    float _stam;
+                    float _eitr;
                     float seAp;
-                    bool _w;
+                    bool _wet;
 
                     GetStatusEffectBonuses(
                         rawName,
-                        out _x,
-                        out _y,
-                        out _z,
+                        out _hp,
+                        out _stam,
+                        out _eitr,
                         out seAp,
-                        out _w);
+                        out _wet);
 
                     if (seAp != 0f)
                     {
