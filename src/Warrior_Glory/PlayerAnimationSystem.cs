@@ -1546,11 +1546,11 @@ namespace Warrior_Glory
 
             // A new override controller with no entries set reports every clip mapped to null, and
             // applying that list clears all custom mappings on the layer.
-            AnimatorOverrideController base_controller = new AnimatorOverrideController(upstreamController);
-            List<KeyValuePair<AnimationClip, AnimationClip>> ovr = new List<KeyValuePair<AnimationClip, AnimationClip>>();
-            base_controller.GetOverrides(ovr);
-            layeredController.ApplyOverrides(ovr);
-            UnityEngine.Object.Destroy(base_controller);
+            AnimatorOverrideController freshController = new AnimatorOverrideController(upstreamController);
+            List<KeyValuePair<AnimationClip, AnimationClip>> clearedOverrides = new List<KeyValuePair<AnimationClip, AnimationClip>>();
+            freshController.GetOverrides(clearedOverrides);
+            layeredController.ApplyOverrides(clearedOverrides);
+            UnityEngine.Object.Destroy(freshController);
         }
 
         private static void ResetProfileRuntimeState(WeaponAnimationProfile profile)
