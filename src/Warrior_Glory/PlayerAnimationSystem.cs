@@ -1361,7 +1361,7 @@ namespace Warrior_Glory
             // When PAS's own override controller is still installed, it is reused and the upstream
             // controller stays the mapping source. Otherwise a new layer is built over whatever
             // controller is active now.
-            bool hasForeignLayeredController =
+            bool reusesInstalledLayer =
                 state.OverrideController != null &&
                 ReferenceEquals(currentController, state.OverrideController) &&
                 state.UpstreamController != null;
@@ -1369,20 +1369,20 @@ namespace Warrior_Glory
             // Reuse PAS's own layered controller for profile switches. Build
             // fresh mappings from the current upstream controller so weapon
             // switching from spear to katana cannot carry old spear overrides.
-            RuntimeAnimatorController sourceController = hasForeignLayeredController
+            RuntimeAnimatorController sourceController = reusesInstalledLayer
                 ? state.UpstreamController
                 : currentController;
             if (sourceController == null)
             {
                 return;
             }
-            AnimatorOverrideController overrideController = hasForeignLayeredController
+            AnimatorOverrideController overrideController = reusesInstalledLayer
                 ? state.OverrideController
                 : new AnimatorOverrideController(sourceController);
             // A fresh layer gets the fixed name so it can be recognised. A reused layer on a plain
             // profile switch is first reset to upstream clips so overrides from the previous
             // weapon do not persist.
-            if (!hasForeignLayeredController)
+            if (!reusesInstalledLayer)
             {
                 overrideController.name = OverrideControllerName;
             }
@@ -1395,7 +1395,7 @@ namespace Warrior_Glory
             // On an external transition the reused layer still holds custom clips as overrides, so
             // vanilla keys come from a temporary controller built on the upstream controller
             // instead.
-            if (hasForeignLayeredController && externalTransition)
+            if (reusesInstalledLayer && externalTransition)
             {
                 // Unity APIs do not expose a reliable clean reset for an existing override controller.
                 // Create a temporary fresh controller only to read vanilla base mappings, then discard it.
@@ -1459,7 +1459,7 @@ namespace Warrior_Glory
             state.OverrideController = overrideController;
             // The Animator is reassigned only for a newly built layer. Reassigning the same
             // controller would restart the Animator's state.
-            if (!hasForeignLayeredController)
+            if (!reusesInstalledLayer)
             {
                 state.Animator.runtimeAnimatorController = overrideController;
             }
@@ -1477,7 +1477,7 @@ namespace Warrior_Glory
                 $"Applied profile '{profile.WeaponPrefabName}' to player '{SafePlayerName(player)}'." +
                 $" Overrides applied: {appliedCount}." +
                 $" Upstream controller: '{sourceController.name}'." +
-                $" Reused installed layer: {hasForeignLayeredController}.");
+                $" Reused installed layer: {reusesInstalledLayer}.");
         }
 
         private static void ClearProfile(Player player, PlayerAnimatorState state)
