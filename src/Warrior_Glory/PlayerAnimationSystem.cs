@@ -2202,7 +2202,7 @@ namespace Warrior_Glory
         {
             try
             {
-                Rigidbody body = s_bodyRef != null ? s_bodyRef((Character)player) : null;
+                Rigidbody body = s_bodyRef != null ? s_bodyRef(player) : null;
                 if (body != null)
                 {
                     body.rotation = player.transform.rotation;
@@ -3239,7 +3239,7 @@ namespace Warrior_Glory
                 return false;
             }
 
-            Attack currentAttack = s_currentAttackRef((Humanoid)player);
+            Attack currentAttack = s_currentAttackRef(player);
             // A restart is blocked only while the current attack is still running, the player is
             // not in attack state, and no chain window is open. Secondary attacks are never
             // blocked.
