@@ -7,7 +7,7 @@ using UnityEngine;
 namespace Warrior_Glory
 {
     // =========================================================
-    // PLAYERANIMATIONSYSTEM V7.1.1 LOCAL
+    // PLAYERANIMATIONSYSTEM LOCAL
     // Unified profile + sync registry
     // Supports optional external offhand profile provider
     // =========================================================
