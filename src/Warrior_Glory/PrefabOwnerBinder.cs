@@ -62,8 +62,8 @@ namespace Warrior_Glory
                 // In the fallback, "projectile_chakram_iron_DO(Clone)" becomes
                 // "projectile_chakram_iron_DO". A name that has no '(' or starts with '(' is
                 // returned whole.
-                var space = name.IndexOf('(');
-                if (space > 0) return name.Substring(0, space);
+                var parenIndex = name.IndexOf('(');
+                if (parenIndex > 0) return name.Substring(0, parenIndex);
                 return name;
             }
         }
@@ -82,12 +82,12 @@ namespace Warrior_Glory
 
             // GetComponentInParent also checks the object itself, so a Character on the effect
             // object wins.
-            var charUpAh = contextGO.GetComponentInParent<Character>();
-            if (charUpAh != null) return charUpAh;
+            var parentCharacter = contextGO.GetComponentInParent<Character>();
+            if (parentCharacter != null) return parentCharacter;
 
-            var ownerComp = contextGO.GetComponentInParent<Projectile>();
-            if (ownerComp != null && ownerComp.m_owner != null)
-                return ownerComp.m_owner;
+            var parentProjectile = contextGO.GetComponentInParent<Projectile>();
+            if (parentProjectile != null && parentProjectile.m_owner != null)
+                return parentProjectile.m_owner;
 
             // This may still be null, for example before the local player exists. Every caller
             // checks for null and then leaves the owner unset.
