@@ -136,7 +136,7 @@ namespace Warrior_Glory
                 zdo.SetOwner(ZDOMan.GetSessionID());
 
             var aoeFilled = 0;
-            var ownerFilled = 0;
+            var projectileFilled = 0;
 
             // Passing true also includes inactive children. Existing owners are never overwritten,
             // only null ones are filled.
@@ -154,16 +154,16 @@ namespace Warrior_Glory
                 if (proj != null && proj.m_owner == null)
                 {
                     proj.m_owner = owner;
-                    ownerFilled++;
+                    projectileFilled++;
                 }
             }
 
             // The log only appears when something was filled in, so objects that already had
             // owners produce no output.
-            if (PrefabOwnerBinderConfig.DEBUG_LOG && (aoeFilled > 0 || ownerFilled > 0))
+            if (PrefabOwnerBinderConfig.DEBUG_LOG && (aoeFilled > 0 || projectileFilled > 0))
             {
                 PrefabOwnerBinderConfig.Log.LogInfo(
-                    $"[PrefabOwnerBinder] prefab={prefabName}, owner={owner.name}, aoe={aoeFilled}, projectile={ownerFilled}");
+                    $"[PrefabOwnerBinder] prefab={prefabName}, owner={owner.name}, aoe={aoeFilled}, projectile={projectileFilled}");
             }
         }
     }
