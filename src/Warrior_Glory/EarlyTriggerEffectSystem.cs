@@ -503,8 +503,8 @@ namespace Warrior_Glory
             }
 
             // The raw event order is not relied on; it is sorted by time below.
-            AnimationEvent[] sorted = clip.events;
-            if (sorted == null || sorted.Length == 0)
+            AnimationEvent[] clipEvents = clip.events;
+            if (clipEvents == null || clipEvents.Length == 0)
             {
                 AnimationEvent[] empty = Array.Empty<AnimationEvent>();
                 s_triggerEventCache[clip] = empty;
@@ -512,9 +512,9 @@ namespace Warrior_Glory
             }
 
             var triggerEvents = new List<AnimationEvent>();
-            for (int i = 0; i < sorted.Length; i++)
+            for (int i = 0; i < clipEvents.Length; i++)
             {
-                AnimationEvent e = sorted[i];
+                AnimationEvent e = clipEvents[i];
                 if (e == null)
                 {
                     continue;
