@@ -733,11 +733,11 @@ namespace Warrior_Glory
                     return;
                 }
 
-                Transform melee = GetAttackOrigin(attack);
-                if (melee != null)
+                Transform origin = GetAttackOrigin(attack);
+                if (origin != null)
                 {
-                    position = melee.position;
-                    parent = melee;
+                    position = origin.position;
+                    parent = origin;
                 }
 
                 return;
