@@ -534,8 +534,7 @@ namespace Warrior_Glory
 
             visual.name = "WG_BackMirror";
 
-            Transform source = sourceMirrorAttach;
-            Matrix4x4 relativeToActualAttach = actualBackAttach.worldToLocalMatrix * source.localToWorldMatrix;
+            Matrix4x4 relativeToActualAttach = actualBackAttach.worldToLocalMatrix * sourceMirrorAttach.localToWorldMatrix;
 
             Vector3 localPosition = relativeToActualAttach.GetColumn(3);
             Vector3 localForward = relativeToActualAttach.MultiplyVector(Vector3.forward);
@@ -543,7 +542,7 @@ namespace Warrior_Glory
             Quaternion localRotation = Quaternion.LookRotation(localForward, localUp);
 
             Vector3 attachScale = actualBackAttach.lossyScale;
-            Vector3 sourceScale = source.lossyScale;
+            Vector3 sourceScale = sourceMirrorAttach.lossyScale;
             Vector3 localScale = new Vector3(
                 Mathf.Abs(attachScale.x) > 0.00001f ? sourceScale.x / attachScale.x : 1f,
                 Mathf.Abs(attachScale.y) > 0.00001f ? sourceScale.y / attachScale.y : 1f,
