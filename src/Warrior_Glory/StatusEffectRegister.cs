@@ -95,8 +95,7 @@ namespace Warrior_Glory
                 {
                     try
                     {
-                        var all = Resources.FindObjectsOfTypeAll<StatusEffect>();
-                        foreach (var cand in all)
+                        foreach (var cand in Resources.FindObjectsOfTypeAll<StatusEffect>())
                         {
                             if (!cand) continue;
                             // The resource scan matches names case-insensitively, unlike the hash
